@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Forwards log lines to SteamApi on Unity's main thread; callers may log from any thread.
+/// </summary>
+[DisallowMultipleComponent]
+public class LogManager : MonoBehaviour
+{
+    static LogManager _instance;
+
+    public static LogManager Instance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                CreateSingleton();
+            }
+            return _instance;
+        }
+    }
+
+    // Used to schedule task execution on the main thread
+    static readonly Queue<Action> _executionQueue = new Queue<Action>();
+
+    public static LogManager CreateSingleton()
+    {
+        GameObject obj = new UnityEngine.GameObject();
+        obj.name = "LogManager";
+        obj.AddComponent<LogManager>();
+        return _instance = obj.GetComponent<LogManager>();
+    }
+
+    private void Update()
+    {
+        // Actions run while holding the lock, so a queued action that logs again blocks another
+        // thread's Enqueue until the queue is empty.
+        lock (_executionQueue)
+        {
+            while (_executionQueue.Count > 0)
+            {
+                _executionQueue.Dequeue().Invoke();
+            }
+        }
+    }
+    static void Enqueue(Action action)
+    {
+        lock (_executionQueue)
+        {
+            _executionQueue.Enqueue(action);
+        }
+    }
+
+    public void logD(string msg)
+    {
+        SteamApi.PrintLog(msg);
+    }
+
+    public static void Log(string msg)
+    {
+        // The timestamp goes only into Log lines; LogError messages carry none.
+        msg = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + msg;
+        BuildAdapter.Log.Info(msg);
+        // Instance creates the manager on first use, so this check only fails if creation fails;
+        // creating a GameObject from a worker thread is not allowed in Unity.
+        if (Instance != null)
+        {
+            Enqueue(() => {
+                LogManager.Instance.logD(msg);
+            });
+        }
+    }
+
+    public static void LogError(string msg)
+    {
+        BuildAdapter.Log.Error(msg);
+        if (LogManager.Instance != null)
+        {
+            Enqueue(() => {
+                Instance.logD(msg);
+            });
+        }
+    }
+}
