@@ -7,4 +7,10 @@ public class CtrlState
     public CtrlStateType pairType; //ペアリング状態
 
     public CtrlStateType connectType; // 接続状態
+
+    public CtrlState(CtrlStateType pairType, CtrlStateType connectType)
+    {
+        this.pairType = pairType;
+        this.connectType = connectType;
+    }
 }

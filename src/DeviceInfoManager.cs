@@ -1,7 +1,7 @@
 using System;
 using UniRx;
 using UnityEngine;
-using xrostellalink.XrostellalinkVR1;
+using static xrostellalink.XrostellalinkVR1;
 using BuildAdapter; // ビルド差異を吸収する名前空間
 
 public class DeviceInfoManager : MonoBehaviour

@@ -3,7 +3,7 @@ using System.Collections;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UniRx;
-using xrostellalink.XrostellalinkVR1;
+using static xrostellalink.XrostellalinkVR1;
 using BuildAdapter;
 
 /// <summary>

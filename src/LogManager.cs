@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SteamSDK;
+
+namespace LogPlugin
+{
 
 /// <summary>
 /// Forwards log lines to SteamApi on Unity's main thread; callers may log from any thread.
@@ -73,6 +77,20 @@ public class LogManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Runs what is still queued, for the last lines logged before the application quits.
+    /// </summary>
+    public void Quit()
+    {
+        lock (_executionQueue)
+        {
+            while (_executionQueue.Count > 0)
+            {
+                _executionQueue.Dequeue().Invoke();
+            }
+        }
+    }
+
     public static void LogError(string msg)
     {
         BuildAdapter.Log.Error(msg);
@@ -83,4 +101,5 @@ public class LogManager : MonoBehaviour
             });
         }
     }
+}
 }

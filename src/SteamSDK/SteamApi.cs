@@ -71,6 +71,12 @@ namespace SteamSDK
 		
 		[DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
 		public static extern bool BIsSteamRunning();
+
+		/// <summary>
+		/// Writes a line to the Steam library's log.
+		/// </summary>
+		[DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+		public static extern void PrintLog(string msg);
 		
 		 /// <summary>
 		 /// Signature the native side invokes with a text message.

@@ -1,0 +1,6 @@
+public interface IUpdatingView
+{
+    void SetHmdPlugCaption(bool value);
+
+    void ShowBottomInfo(bool value);
+}

@@ -1,0 +1,5 @@
+public enum SHARP_URLS
+{
+    SHARP_DOWNLOAD,
+    SHARP_HELP,
+}

@@ -1,0 +1,7 @@
+public enum UpdateType
+{
+    None,
+    HMD,
+    Ctrl,
+    Reset,
+}
