@@ -9,3 +9,6 @@ test:
 
 clean:
 	rm -rf bin obj tests/bin tests/obj
+
+start:
+	./example/start.sh

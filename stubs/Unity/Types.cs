@@ -247,6 +247,7 @@ namespace UnityEngine
         internal static void Register(string path, GameObject prefab)
         {
             Player.MakePrefab(prefab);
+            prefab.SetActiveSilently(true);
             assets[path] = prefab;
         }
 
