@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+namespace Launcher.Tests
+{
+    /// <summary>
+    /// Runs the built program from its start, as a user would, with its settings in a temporary
+    /// folder and frames unpaced, and talks to it through its console.
+    /// </summary>
+    internal sealed class LauncherRun : IDisposable
+    {
+        internal static readonly string RepoRoot = FindRoot();
+        readonly Process process;
+        readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        readonly StringBuilder log = new StringBuilder();
+        internal readonly string Dir = TestSupport.NewFolder();
+
+        static string FindRoot()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Launcher.csproj"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return dir;
+        }
+
+        internal string HmdState => Path.Combine(Dir, "hmd.state");
+        internal string SteamState => Path.Combine(Dir, "steamapi.state");
+
+        internal LauncherRun(string hmd, string steam = "running=0\n", string prefs = "", string web = "http://127.0.0.1:9/", IDictionary<string, string> env = null)
+        {
+            File.WriteAllText(HmdState, hmd);
+            File.WriteAllText(SteamState, steam);
+            File.WriteAllText(Path.Combine(Dir, "prefs.txt"), prefs);
+            var info = new ProcessStartInfo("mono", Path.Combine(RepoRoot, "bin", "Release", "net48", "Launcher.exe"))
+            {
+                WorkingDirectory = Path.Combine(RepoRoot, "example"),
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                StandardOutputEncoding = Encoding.UTF8,
+                StandardErrorEncoding = Encoding.UTF8,
+            };
+            info.EnvironmentVariables["SHARPHMD_STATE"] = HmdState;
+            info.EnvironmentVariables["STEAMAPI_STATE"] = SteamState;
+            info.EnvironmentVariables["UNITY_PLAYERPREFS"] = Path.Combine(Dir, "prefs.txt");
+            info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(Dir, "data");
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["UNITY_UNPACED"] = "1";
+            info.EnvironmentVariables["UNITY_URL_REWRITE"] = web;
+            foreach (var kv in env ?? new Dictionary<string, string>()) info.EnvironmentVariables[kv.Key] = kv.Value;
+            process = new Process { StartInfo = info };
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+        }
+
+        internal string Log { get { lock (log) return log.ToString(); } }
+
+        /// <summary>Sends one console command; returns what it printed, ending with ok or error.</summary>
+        internal string Send(string command, int seconds = 120)
+        {
+            process.StandardInput.WriteLine(command);
+            process.StandardInput.Flush();
+            var sb = new StringBuilder();
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                if (!lines.TryTake(out var line, until - DateTime.UtcNow > TimeSpan.Zero ? until - DateTime.UtcNow : TimeSpan.Zero))
+                    throw new TimeoutException($"no answer to '{command}'\n{sb}\n{Log}");
+                sb.AppendLine(line);
+                if (line == "ok" || line.StartsWith("error:")) return sb.ToString();
+            }
+        }
+
+        /// <summary>Runs frames until the window shows the text; fails with the window and log otherwise.</summary>
+        internal void Until(string text, int seconds = 60)
+        {
+            var r = Send($"until {seconds} {text}");
+            if (!r.TrimEnd().EndsWith("ok")) throw new Exception(r + "\n" + Send("tree") + "\n" + Log);
+        }
+
+        internal string Tree(string path = "") => Send("tree " + path);
+
+        /// <summary>The pid of the launcher's child process of that name, waiting up to 10 s for it.</summary>
+        internal int ChildPid(string name)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                foreach (var p in Process.GetProcessesByName(name))
+                {
+                    var stat = File.ReadAllText($"/proc/{p.Id}/stat");
+                    var ppid = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
+                    if (ppid == process.Id) return p.Id;
+                }
+                System.Threading.Thread.Sleep(100);
+            }
+            return -1;
+        }
+
+        internal int Quit()
+        {
+            Send("quit");
+            if (!process.WaitForExit(30000)) throw new TimeoutException("did not quit\n" + Log);
+            process.WaitForExit();
+            return process.ExitCode;
+        }
+
+        internal bool WaitForExit(int ms) => process.WaitForExit(ms);
+
+        public void Dispose()
+        {
+            try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
+            process.Dispose();
+        }
+    }
+}
