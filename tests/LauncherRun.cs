@@ -29,8 +29,19 @@ namespace Launcher.Tests
         internal string HmdState => Path.Combine(Dir, "hmd.state");
         internal string SteamState => Path.Combine(Dir, "steamapi.state");
 
-        internal LauncherRun(string hmd, string steam = "running=0\n", string prefs = "", string web = "http://127.0.0.1:9/", IDictionary<string, string> env = null)
+        /// <summary>Mono's registry for this run: the Steam install path.</summary>
+        internal string Registry => Path.Combine(Dir, "registry");
+
+        void SetSteamInstallPath(string path)
         {
+            var key = Path.Combine(Registry, "LocalMachine", "software", "wow6432node", "valve", "steam");
+            Directory.CreateDirectory(key);
+            File.WriteAllText(Path.Combine(key, "values.xml"), $"<values>\n<value name=\"InstallPath\"\ntype=\"string\">{path}</value>\n</values>\n");
+        }
+
+        internal LauncherRun(string hmd, string steam = "running=0\n", string prefs = "", string web = "http://127.0.0.1:9/", IDictionary<string, string> env = null, string dir = null, string steamInstall = null)
+        {
+            if (dir != null) Dir = dir;
             File.WriteAllText(HmdState, hmd);
             File.WriteAllText(SteamState, steam);
             File.WriteAllText(Path.Combine(Dir, "prefs.txt"), prefs);
@@ -51,13 +62,15 @@ namespace Launcher.Tests
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["UNITY_UNPACED"] = "1";
             info.EnvironmentVariables["UNITY_URL_REWRITE"] = web;
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
+            info.EnvironmentVariables["WINDOWS_DPI"] = "120";
+            SetSteamInstallPath(steamInstall ?? Path.Combine(Dir, "nosteam"));
             foreach (var kv in env ?? new Dictionary<string, string>()) info.EnvironmentVariables[kv.Key] = kv.Value;
             process = new Process { StartInfo = info };
-            process.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
-            process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
             process.Start();
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
+            // Read on threads of their own, so a busy thread pool cannot hold the answers back.
+            new System.Threading.Thread(() => { string l; while ((l = process.StandardOutput.ReadLine()) != null) lines.Add(l); }) { IsBackground = true }.Start();
+            new System.Threading.Thread(() => { string l; while ((l = process.StandardError.ReadLine()) != null) lock (log) log.AppendLine(l); }) { IsBackground = true }.Start();
         }
 
         internal string Log { get { lock (log) return log.ToString(); } }

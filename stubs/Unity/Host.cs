@@ -137,11 +137,14 @@ namespace UnityEngine
                 {
                     var p = rest.Split(new[] { ' ' }, 2);
                     double limit = Time.timeAsDouble + F(p[0]);
+                    var realLimit = DateTime.UtcNow.AddSeconds(F(p[0]));
                     string text = p.Length > 1 ? p[1] : "";
+                    // Unpaced, game time runs ahead: what the program waits for outside itself
+                    // (servers, processes) also gets that long in real time.
                     return () =>
                     {
                         if (Tree("").Contains(text)) return Ok();
-                        if (Time.timeAsDouble >= limit) throw new Exception($"not shown within {p[0]} s: {text}");
+                        if (Time.timeAsDouble >= limit && DateTime.UtcNow >= realLimit) throw new Exception($"not shown within {p[0]} s: {text}");
                         return false;
                     };
                 }
@@ -237,7 +240,7 @@ namespace UnityEngine
                     case CanvasGroup g: sb.Append(" alpha=" + g.alpha.ToString("0.##", CultureInfo.InvariantCulture)).Append(g.interactable ? "" : " locked"); break;
                     case Image i:
                         if (!i.enabled) sb.Append(" image(off)");
-                        else if (i.sprite) sb.Append(" sprite=" + i.sprite.name);
+                        else if (i.sprite) sb.Append(" sprite=" + (i.sprite.name.Length > 0 ? i.sprite.name : $"{i.sprite.rect.width}x{i.sprite.rect.height}"));
                         if (i.fillAmount < 1) sb.Append(" fill=" + i.fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
                         break;
                     case RawImage r: if (r.texture) sb.Append($" texture={r.texture.width}x{r.texture.height}"); break;

@@ -128,18 +128,43 @@ namespace UnityEngine.UI
         [SerializeField] bool m_IsOn;
         [NonSerialized] public ToggleEvent onValueChanged = new ToggleEvent();
 
+        [SerializeField] ToggleGroup m_Group;
+        public ToggleGroup group { get => m_Group; set => m_Group = value; }
+
+        /// <summary>In a group, turning one on turns the others off; the last one on stays on.</summary>
         public bool isOn
         {
             get => m_IsOn;
             set
             {
                 if (m_IsOn == value) return;
+                if (!value && m_Group != null && !m_Group.allowSwitchOff && !m_Group.switching) return;
                 m_IsOn = value;
+                if (value && m_Group != null) m_Group.TurnOffOthers(this);
                 onValueChanged.Invoke(value);
             }
         }
 
         public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        [SerializeField] bool m_AllowSwitchOff;
+        internal bool switching;
+        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
+
+        internal void TurnOffOthers(Toggle on)
+        {
+            switching = true;
+            try
+            {
+                foreach (var t in Player.AllObjects(true))
+                    foreach (var other in t.GetComponents<Toggle>())
+                        if (other != on && other.group == this) other.isOn = false;
+            }
+            finally { switching = false; }
+        }
     }
 
     public class Slider : Selectable
