@@ -5,7 +5,7 @@ build:
 	dotnet build Launcher.csproj -c Release
 
 test:
-	dotnet test tests/Launcher.Tests.csproj -c Release
+	MONO_IOMAP=all dotnet test tests/Launcher.Tests.csproj -c Release
 
 clean:
 	rm -rf bin obj tests/bin tests/obj

@@ -191,7 +191,81 @@ namespace Launcher.Tests
 
                 run.Send("click Canvas/Store/Content/Category/Dropdown");
                 run.Send("wait 0.1");
-                Assert.Contains("Dropdown List", run.Tree("Canvas/Store/Content/Category"));
+                Assert.Contains("Dropdown List size=160x200", run.Tree("Canvas/Store/Content/Category"));
+            }
+        }
+    
+        [Fact]
+        public void TilesLaunchOrOpenTheStoreInPluginMode()
+        {
+            var dir = TestSupport.NewFolder();
+            using (var web = new WebStub())
+            using (var run = new LauncherRun(Hmd, web: web.Base, dir: dir, steamInstall: SteamInstall(dir)))
+            {
+                run.Send("click Canvas/Header/Tabs/StoreTab");
+                UntilTiles(run, Store, "450390 The Lab インストール済み", "546560 Half-Life: Alyx 未インストール", "620980 Beat Saber インストール済み", "617830 SUPERHOT VR 未インストール");
+                run.Send("click " + Store + "/546560");
+                run.Send("wait 0.2");
+                Assert.Contains("[shell32] open steam://advertise/546560", run.Log);
+
+                // Without SteamVR, Play opens the store page.
+                run.Send("click " + Store + "/620980");
+                Assert.Contains("PlayGameConfirm", run.Tree("Popups"));
+                run.Send("click Popups/PlayGameConfirm/Play");
+                run.Send("wait 0.2");
+                Assert.Contains("[shell32] open steam://advertise/620980", run.Log);
+                Assert.DoesNotContain("PlayGameConfirm", run.Tree("Popups"));
+
+                using (var steamVR = LauncherRun.StartSteamVR())
+                {
+                    try
+                    {
+                        run.Send("wait 2");
+                        run.Send("click " + Store + "/450390");
+                        run.Send("click Popups/PlayGameConfirm/Play");
+                        run.Send("wait 0.2");
+                        Assert.Contains("[shell32] open steam://launch/450390", run.Log);
+
+                        run.Send("click " + Store + "/450390");
+                        run.Send("click Popups/PlayGameConfirm/Return");
+                        Assert.DoesNotContain("PlayGameConfirm", run.Tree("Popups"));
+                    }
+                    finally { steamVR.Kill(); }
+                }
+            }
+        }
+
+        [Fact]
+        public void SteamClientModeShowsTheUserAndPlaysInstallsOrBuys()
+        {
+            const string steam = "running=1\nlogged_on=1\npersona=Player One\ninstalled=450390\npurchases=546560:1700000000\navatar=64\n";
+            using (var web = new WebStub())
+            using (var run = new LauncherRun(Hmd, steam: steam, prefs: "UseSteamApi=1\n", web: web.Base))
+            {
+                run.Until("Name text=\"Player One\"");
+                run.Until("Avatar texture=64x64");
+                var header = run.Tree("Canvas/Header/UserPanel");
+                Assert.DoesNotContain("Login", header);
+                run.Send("click Canvas/Header/Tabs/MyAppsTab");
+                UntilTiles(run, MyApps, "450390 The Lab プレイ", "546560 Half-Life: Alyx インストール");
+                Assert.DoesNotContain("LoginTips", run.Tree("Canvas/MyApps"));
+                run.Send("click Canvas/Header/Tabs/StoreTab");
+                UntilTiles(run, Store, "450390 The Lab プレイ", "546560 Half-Life: Alyx インストール", "620980 Beat Saber 購入", "617830 SUPERHOT VR 購入");
+
+                run.Send("click " + Store + "/450390");
+                run.Send("click " + Store + "/620980");
+                run.Send("wait 0.2");
+                Assert.Contains("[shell32] open steam://launch/450390", run.Log);
+                Assert.Contains("[steamapi] overlay store 620980", run.Log);
+
+                // Logging off shows the login button and tips and hides my apps.
+                File.WriteAllText(run.SteamState, steam.Replace("logged_on=1", "logged_on=0"));
+                run.Until("Login button", 30);
+                Assert.DoesNotContain("UserInfor", run.Tree("Canvas/Header/UserPanel"));
+                run.Send("click Canvas/Header/Tabs/MyAppsTab");
+                var myApps = run.Tree("Canvas/MyApps");
+                Assert.Contains("LoginTips", myApps);
+                Assert.DoesNotContain("Content", myApps);
             }
         }
     }

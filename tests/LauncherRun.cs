@@ -126,6 +126,10 @@ namespace Launcher.Tests
 
         internal bool WaitForExit(int ms) => process.WaitForExit(ms);
 
+        /// <summary>Starts the SteamVR stand-in, as a user starts SteamVR.</summary>
+        internal static Process StartSteamVR() =>
+            Process.Start(new ProcessStartInfo(Path.Combine(RepoRoot, "bin", "Release", "net48", "vrmonitor")) { UseShellExecute = false, RedirectStandardError = true });
+
         public void Dispose()
         {
             try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }

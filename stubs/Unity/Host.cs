@@ -33,7 +33,9 @@ namespace UnityEngine
             Func<bool> pending = null;
             while (!Player.Quitted)
             {
-                if (pending == null && input.TryTake(out var line))
+                // Input is taken once the first frame has run its Start messages, as a window
+                // takes input only once it shows.
+                if (pending == null && Time.frameCount > 0 && input.TryTake(out var line))
                 {
                     try
                     {
@@ -177,9 +179,13 @@ namespace UnityEngine
             return true;
         }
 
-        static void Pointer(GameObject go, string kind)
+        static void Pointer(GameObject go, string kind, bool quiet = false)
         {
-            if (!go.activeInHierarchy) throw new Exception(go.name + " is not active");
+            if (!go.activeInHierarchy)
+            {
+                if (quiet) return;
+                throw new Exception(go.name + " is not active");
+            }
             var data = new PointerEventData { pointerId = -1, position = Input.mousePosition };
             var type = (EventTriggerType)Enum.Parse(typeof(EventTriggerType), "Pointer" + char.ToUpper(kind[0]) + kind.Substring(1));
             foreach (var c in go.components.ToList())
@@ -199,12 +205,14 @@ namespace UnityEngine
             var sel = go.GetComponent<Selectable>();
             if (sel != null && (!sel.interactable || !Interactable(go))) throw new Exception(go.name + " is not interactable");
             if (sel == null && !Interactable(go)) throw new Exception(go.name + " is not interactable");
+            // What a click does may hide the object: later events then go nowhere, as in Unity.
             Pointer(go, "down");
-            Pointer(go, "up");
+            Pointer(go, "up", true);
+            if (!go.activeInHierarchy) return;
             if (sel is Button b) b.onClick.Invoke();
             else if (sel is Toggle t) t.isOn = !t.isOn;
             else if (sel is TMP_Dropdown d) d.Show();
-            Pointer(go, "click");
+            Pointer(go, "click", true);
         }
 
         internal static string Tree(string path)
@@ -227,6 +235,7 @@ namespace UnityEngine
         static void Write(StringBuilder sb, GameObject go, int depth)
         {
             sb.Append(' ', depth * 2).Append(go.name);
+            if (go.transform is RectTransform rt && (rt.sizeDelta.x != 0 || rt.sizeDelta.y != 0)) sb.Append($" size={rt.sizeDelta.x}x{rt.sizeDelta.y}");
             foreach (var c in go.components)
             {
                 switch (c)

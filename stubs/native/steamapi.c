@@ -33,7 +33,6 @@ int SteamApi_Init(void)
     state_refresh(&st);
     running = state_int(&st, "running", 0);
     pthread_mutex_unlock(&st.lock);
-    if (callback) callback(running ? "SteamAPI initialized" : "Steam is not running");
     return running ? 0 : 1;
 }
 
@@ -107,7 +106,8 @@ void ActivateGameOverlayToStore(int appId)
     fflush(stderr);
 }
 
-int RunSteamCallbacks(void) { return 1; }
+/* Nothing is queued for the callback, so there is nothing to deliver. */
+int RunSteamCallbacks(void) { return callback != NULL; }
 int RegisterUnityCallback(callback_t cb) { callback = cb; return 1; }
 
 void PrintLog(const char *msg)
