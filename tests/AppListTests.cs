@@ -91,7 +91,7 @@ namespace Launcher.Tests
             {
                 web.Status["store.steampowered.com/appdetails/546560.json"] = 500;
                 run.Send("click Canvas/Header/Tabs/StoreTab");
-                UntilTiles(run, Store, "450390 The Lab 未インストール", "620980 Beat Saber 未インストール", "617830 SUPERHOT VR 未インストール", "546560 Half-Life: Alyx 未インストール");
+                UntilTiles(run, Store, "450390 The Lab 未インストール", "620980 Beat Saber 未インストール", "617830 SUPERHOT VR 未インストール", "546560 HL Alyx 未インストール");
             }
 
             // An unreadable cache is deleted, and with no web the lists show their load errors.
