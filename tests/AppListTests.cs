@@ -200,20 +200,21 @@ namespace Launcher.Tests
         {
             var dir = TestSupport.NewFolder();
             using (var web = new WebStub())
-            using (var run = new LauncherRun(Hmd, web: web.Base, dir: dir, steamInstall: SteamInstall(dir)))
+            using (var run = new LauncherRun(Hmd + "volume=0.3\n", web: web.Base, dir: dir, steamInstall: SteamInstall(dir)))
             {
+                run.Until("Slider slider=0.3");
                 run.Send("click Canvas/Header/Tabs/StoreTab");
                 UntilTiles(run, Store, "450390 The Lab インストール済み", "546560 Half-Life: Alyx 未インストール", "620980 Beat Saber インストール済み", "617830 SUPERHOT VR 未インストール");
                 run.Send("click " + Store + "/546560");
                 run.Send("wait 0.2");
-                Assert.Contains("[shell32] open steam://advertise/546560", run.Log);
+                run.Logged("[shell32] open steam://advertise/546560");
 
                 // Without SteamVR, Play opens the store page.
                 run.Send("click " + Store + "/620980");
                 Assert.Contains("PlayGameConfirm", run.Tree("Popups"));
                 run.Send("click Popups/PlayGameConfirm/Play");
                 run.Send("wait 0.2");
-                Assert.Contains("[shell32] open steam://advertise/620980", run.Log);
+                run.Logged("[shell32] open steam://advertise/620980");
                 Assert.DoesNotContain("PlayGameConfirm", run.Tree("Popups"));
 
                 using (var steamVR = LauncherRun.StartSteamVR())
@@ -224,7 +225,7 @@ namespace Launcher.Tests
                         run.Send("click " + Store + "/450390");
                         run.Send("click Popups/PlayGameConfirm/Play");
                         run.Send("wait 0.2");
-                        Assert.Contains("[shell32] open steam://launch/450390", run.Log);
+                        run.Logged("[shell32] open steam://launch/450390");
 
                         run.Send("click " + Store + "/450390");
                         run.Send("click Popups/PlayGameConfirm/Return");
@@ -255,8 +256,8 @@ namespace Launcher.Tests
                 run.Send("click " + Store + "/450390");
                 run.Send("click " + Store + "/620980");
                 run.Send("wait 0.2");
-                Assert.Contains("[shell32] open steam://launch/450390", run.Log);
-                Assert.Contains("[steamapi] overlay store 620980", run.Log);
+                run.Logged("[shell32] open steam://launch/450390");
+                run.Logged("[steamapi] overlay store 620980");
 
                 // Logging off shows the login button and tips and hides my apps.
                 File.WriteAllText(run.SteamState, steam.Replace("logged_on=1", "logged_on=0"));

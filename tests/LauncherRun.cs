@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Launcher.Tests
@@ -75,6 +76,13 @@ namespace Launcher.Tests
 
         internal string Log { get { lock (log) return log.ToString(); } }
 
+        /// <summary>Waits up to 10 s for the log (standard error, read on its own) to hold the text.</summary>
+        internal void Logged(string text)
+        {
+            for (int i = 0; i < 100 && !Log.Contains(text); i++) System.Threading.Thread.Sleep(100);
+            if (!Log.Contains(text)) throw new Exception($"not logged: {text}\n{Log}");
+        }
+
         /// <summary>Sends one console command; returns what it printed, ending with ok or error.</summary>
         internal string Send(string command, int seconds = 120)
         {
@@ -127,8 +135,12 @@ namespace Launcher.Tests
         internal bool WaitForExit(int ms) => process.WaitForExit(ms);
 
         /// <summary>Starts the SteamVR stand-in, as a user starts SteamVR.</summary>
-        internal static Process StartSteamVR() =>
-            Process.Start(new ProcessStartInfo(Path.Combine(RepoRoot, "bin", "Release", "net48", "vrmonitor")) { UseShellExecute = false, RedirectStandardError = true });
+        internal static Process StartSteamVR()
+        {
+            var p = Process.Start(new ProcessStartInfo(Path.Combine(RepoRoot, "bin", "Release", "net48", "vrmonitor")) { UseShellExecute = false, RedirectStandardError = true });
+            for (int i = 0; i < 50 && !Process.GetProcessesByName("vrmonitor").Any(x => x.Id == p.Id); i++) System.Threading.Thread.Sleep(100);
+            return p;
+        }
 
         public void Dispose()
         {

@@ -1,7 +1,8 @@
 // Stand-in for the engine's window and input: there is no renderer, so the window is printed as
 // text and input comes as console commands, one a line on standard input, while frames go on.
 // After each command it prints "ok" or "error: ...". Logs go to standard error.
-// Setting UNITY_UNPACED=1 runs frames without pacing them to real time.
+// Setting UNITY_UNPACED=1 runs frames without pacing them to real time, and only while a command
+// runs (one frame for each command, more for wait and until).
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -35,7 +36,9 @@ namespace UnityEngine
             {
                 // Input is taken once the first frame has run its Start messages, as a window
                 // takes input only once it shows.
-                if (pending == null && Time.frameCount > 0 && input.TryTake(out var line))
+                // Unpaced, frames run only for commands, so game time moves on only as they ask.
+                string line = null;
+                if (pending == null && Time.frameCount > 0 && (Player.Unpaced ? (line = input.Take()) != null : input.TryTake(out line)))
                 {
                     try
                     {
