@@ -8,6 +8,7 @@ using Xunit;
 namespace Launcher.Tests
 {
     /// <summary>The app list jobs, run from the program's start with the web and Steam stand-ins.</summary>
+    [Collection("launcher")]
     public class AppListTests
     {
         const string Hmd = "status=1\nrun_status=1\n";
@@ -231,7 +232,7 @@ namespace Launcher.Tests
                         run.Send("click Popups/PlayGameConfirm/Return");
                         Assert.DoesNotContain("PlayGameConfirm", run.Tree("Popups"));
                     }
-                    finally { steamVR.Kill(); }
+                    finally { LauncherRun.Stop(steamVR); }
                 }
             }
         }

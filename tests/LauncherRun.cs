@@ -5,9 +5,17 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Xunit;
 
 namespace Launcher.Tests
 {
+    /// <summary>
+    /// The program's runs share this machine's process names (the SteamVR stand-in), so the tests
+    /// that run it go one at a time.
+    /// </summary>
+    [CollectionDefinition("launcher")]
+    public class LauncherCollection { }
+
     /// <summary>
     /// Runs the built program from its start, as a user would, with its settings in a temporary
     /// folder and frames unpaced, and talks to it through its console.
@@ -73,6 +81,11 @@ namespace Launcher.Tests
             new System.Threading.Thread(() => { string l; while ((l = process.StandardOutput.ReadLine()) != null) lines.Add(l); }) { IsBackground = true }.Start();
             new System.Threading.Thread(() => { string l; while ((l = process.StandardError.ReadLine()) != null) lock (log) log.AppendLine(l); }) { IsBackground = true }.Start();
         }
+
+        /// <summary>Sets one key of the headset's state file, as the device would change it.</summary>
+        internal void SetState(string key, string value) => TestSupport.SetKey(HmdState, key, value);
+
+        internal string State(string key) => TestSupport.GetKey(HmdState, key);
 
         internal string Log { get { lock (log) return log.ToString(); } }
 
@@ -140,6 +153,12 @@ namespace Launcher.Tests
             var p = Process.Start(new ProcessStartInfo(Path.Combine(RepoRoot, "bin", "Release", "net48", "vrmonitor")) { UseShellExecute = false, RedirectStandardError = true });
             for (int i = 0; i < 50 && !Process.GetProcessesByName("vrmonitor").Any(x => x.Id == p.Id); i++) System.Threading.Thread.Sleep(100);
             return p;
+        }
+
+        internal static void Stop(Process steamVR)
+        {
+            if (!steamVR.HasExited) steamVR.Kill();
+            steamVR.WaitForExit();
         }
 
         public void Dispose()

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Launcher.Tests
 {
+    [Collection("launcher")]
     public class StartTests
     {
         static bool Alive(int pid) => Directory.Exists("/proc/" + pid);

@@ -24,6 +24,21 @@ namespace Launcher.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
         }
 
+        internal static void SetKey(string file, string key, string value)
+        {
+            var lines = new System.Collections.Generic.List<string>(File.ReadAllLines(file));
+            lines.RemoveAll(l => l.StartsWith(key + "="));
+            if (value != null) lines.Add(key + "=" + value);
+            File.WriteAllLines(file, lines);
+        }
+
+        internal static string GetKey(string file, string key)
+        {
+            foreach (var l in File.ReadAllLines(file))
+                if (l.StartsWith(key + "=")) return l.Substring(key.Length + 1);
+            return null;
+        }
+
         internal static string NewFolder()
         {
             var dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));

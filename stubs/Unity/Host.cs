@@ -127,6 +127,8 @@ namespace UnityEngine
                     var p = rest.Split(new[] { ' ' }, 2);
                     var go = Resolve(p[0]);
                     var v = p[1].Trim();
+                    if (!go.activeInHierarchy) throw new Exception(go.name + " is not active");
+                    if (!Interactable(go) || go.GetComponent<Selectable>() is Selectable sel && !sel.interactable) throw new Exception(go.name + " is not interactable");
                     if (go.GetComponent<Slider>() is Slider s) s.value = F(v);
                     else if (go.GetComponent<Toggle>() is Toggle t) t.isOn = v == "1" || v.Equals("true", StringComparison.OrdinalIgnoreCase) || v == "on";
                     else if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown d) d.value = int.Parse(v);
@@ -148,7 +150,7 @@ namespace UnityEngine
                     // (servers, processes) also gets that long in real time.
                     return () =>
                     {
-                        if (Tree("").Contains(text)) return Ok();
+                        if (Time.frameCount % 5 == 0 && Tree("").Contains(text)) return Ok();
                         if (Time.timeAsDouble >= limit && DateTime.UtcNow >= realLimit) throw new Exception($"not shown within {p[0]} s: {text}");
                         return false;
                     };
@@ -174,11 +176,12 @@ namespace UnityEngine
             throw new Exception("no object at " + path);
         }
 
+        /// <summary>No CanvasGroup above it locks it or lets input through.</summary>
         static bool Interactable(GameObject go)
         {
             for (var t = go.transform; t != null; t = t.parent)
                 foreach (var g in t.gameObject.components.OfType<CanvasGroup>())
-                    if (!g.interactable) return false;
+                    if (!g.interactable || !g.blocksRaycasts) return false;
             return true;
         }
 
@@ -249,7 +252,7 @@ namespace UnityEngine
                     case Slider s: sb.Append(" slider=" + s.value.ToString(CultureInfo.InvariantCulture)).Append(s.interactable ? "" : "(disabled)"); break;
                     case TMP_InputField f: sb.Append($" input=\"{f.text}\""); break;
                     case TMP_Dropdown d: sb.Append($" dropdown={d.value} [{string.Join("|", d.options.Select(o => o.text))}]"); break;
-                    case CanvasGroup g: sb.Append(" alpha=" + g.alpha.ToString("0.##", CultureInfo.InvariantCulture)).Append(g.interactable ? "" : " locked"); break;
+                    case CanvasGroup g: sb.Append(" alpha=" + g.alpha.ToString("0.##", CultureInfo.InvariantCulture)).Append(g.interactable ? "" : " locked").Append(g.blocksRaycasts ? "" : " noinput"); break;
                     case Image i:
                         if (!i.enabled) sb.Append(" image(off)");
                         else if (i.sprite) sb.Append(" sprite=" + (i.sprite.name.Length > 0 ? i.sprite.name : $"{i.sprite.rect.width}x{i.sprite.rect.height}"));

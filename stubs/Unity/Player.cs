@@ -406,8 +406,23 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- frame
 
-        static List<Behaviour> ActiveBehaviours() =>
-            AllObjects(false).SelectMany(g => g.components.OfType<Behaviour>()).Where(b => !b.destroyed && b.enabled && b.enableCalled).ToList();
+        static List<Behaviour> ActiveBehaviours()
+        {
+            var list = new List<Behaviour>();
+            List<GameObject> r;
+            lock (roots) r = roots.ToList();
+            foreach (var g in r)
+                if (!g.isPrefab && !g.destroyed) Collect(g, list);
+            return list;
+        }
+
+        static void Collect(GameObject g, List<Behaviour> list)
+        {
+            if (!g.activeSelf) return;
+            foreach (var c in g.components)
+                if (c is Behaviour b && !b.destroyed && b.enabled && b.enableCalled) list.Add(b);
+            for (int i = 0; i < g.transform.children.Count; i++) Collect(g.transform.children[i].gameObject, list);
+        }
 
         internal static event Action ScreenChanged;
         static int lastW = -1, lastH = -1;
@@ -431,7 +446,8 @@ namespace UnityEngine
             Time.Advance(dt);
             Input.BeginFrame();
 
-            foreach (var b in ActiveBehaviours().Where(b => !b.started))
+            var behaviours = ActiveBehaviours();
+            foreach (var b in behaviours.Where(b => !b.started).ToList())
             {
                 if (b.destroyed || !b.isActiveAndEnabled || b.started) continue;
                 b.started = true;
@@ -440,13 +456,13 @@ namespace UnityEngine
             }
 
             RunHooks(updateHooks);
-            foreach (var b in ActiveBehaviours())
+            foreach (var b in behaviours)
                 if (b.started && b.isActiveAndEnabled && !b.destroyed) Send(b, "Update");
             RunInvokes();
             RunTimers();
             Context.Pump();
             RunCoroutines(false);
-            foreach (var b in ActiveBehaviours())
+            foreach (var b in behaviours)
                 if (b.started && b.isActiveAndEnabled && !b.destroyed) Send(b, "LateUpdate");
             RunHooks(lastUpdateHooks);
 
