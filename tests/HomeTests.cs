@@ -270,8 +270,10 @@ namespace Launcher.Tests
                 Assert.Contains("Shape dropdown=0", boundary);
                 Assert.Equal("900", run.State("play_area"));
 
-                run.Send("set Canvas/Home/Main/Boundary/PlayAreaSlider 300");
                 run.Send("set Canvas/Home/Main/Boundary/Shape 1");
+                run.Send("click Canvas/Home/Main/Boundary/Apply");
+                Assert.Equal("4", run.State("polygons"));
+                run.Send("set Canvas/Home/Main/Boundary/PlayAreaSlider 300");
                 run.Send("set Canvas/Home/Main/Boundary/Shape 0");
                 run.Send("click Canvas/Home/Main/Boundary/Apply");
                 Assert.Equal("300", run.State("play_area"));
