@@ -16,6 +16,7 @@ namespace Launcher.Tests
         readonly HttpListener listener = new HttpListener();
         internal readonly string Base;
         internal readonly ConcurrentDictionary<string, int> Status = new ConcurrentDictionary<string, int>();
+        internal readonly ConcurrentDictionary<string, string> Files = new ConcurrentDictionary<string, string>();
         internal readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
         readonly string root;
 
@@ -54,11 +55,12 @@ namespace Launcher.Tests
                 if (path.EndsWith("api/appdetails")) path = host + "/appdetails/" + Regex.Match(query, @"appids=(\d+)").Groups[1].Value + ".json";
                 else if (path.Contains("GetAppReviews")) path = host + "/reviews/" + Regex.Match(query, @"""appid"":(\d+)").Groups[1].Value + ".json";
                 var file = Path.Combine(root, path);
-                if (!Status.TryGetValue(path, out int status)) status = File.Exists(file) ? 200 : 404;
+                Files.TryGetValue(path, out var text);
+                if (!Status.TryGetValue(path, out int status)) status = text != null || File.Exists(file) ? 200 : 404;
                 ctx.Response.StatusCode = status;
                 if (status == 200)
                 {
-                    var body = File.ReadAllBytes(file);
+                    var body = text != null ? System.Text.Encoding.UTF8.GetBytes(text) : File.ReadAllBytes(file);
                     ctx.Response.OutputStream.Write(body, 0, body.Length);
                 }
                 ctx.Response.Close();

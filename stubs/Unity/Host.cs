@@ -238,6 +238,14 @@ namespace UnityEngine
             return sb.ToString().TrimEnd('\n');
         }
 
+        /// <summary>A colour other than plain white, as RRGGBBAA.</summary>
+        static void Colour(StringBuilder sb, Color c)
+        {
+            if (c.r == 1 && c.g == 1 && c.b == 1 && c.a == 1) return;
+            int B(float f) => (int)Math.Round(Mathf.Clamp01(f) * 255);
+            sb.Append($" color={B(c.r):X2}{B(c.g):X2}{B(c.b):X2}{B(c.a):X2}");
+        }
+
         static void Write(StringBuilder sb, GameObject go, int depth)
         {
             sb.Append(' ', depth * 2).Append(go.name);
@@ -246,7 +254,12 @@ namespace UnityEngine
             {
                 switch (c)
                 {
-                    case TMP_Text t: sb.Append($" text=\"{t.text.Replace("\n", "\\n")}\""); break;
+                    case TMP_Text t:
+                        sb.Append($" text=\"{t.text.Replace("\n", "\\n")}\"");
+                        if (t.enableVertexGradient) sb.Append(" gradient");
+                        if (t.fontSharedMaterial) sb.Append(" material=" + t.fontSharedMaterial.name);
+                        Colour(sb, t.color);
+                        break;
                     case Button b: sb.Append(b.interactable ? " button" : " button(disabled)"); break;
                     case Toggle t: sb.Append(t.isOn ? " toggle=on" : " toggle=off").Append(t.interactable ? "" : "(disabled)"); break;
                     case Slider s: sb.Append(" slider=" + s.value.ToString(CultureInfo.InvariantCulture)).Append(s.interactable ? "" : "(disabled)"); break;
@@ -254,11 +267,16 @@ namespace UnityEngine
                     case TMP_Dropdown d: sb.Append($" dropdown={d.value} [{string.Join("|", d.options.Select(o => o.text))}]"); break;
                     case CanvasGroup g: sb.Append(" alpha=" + g.alpha.ToString("0.##", CultureInfo.InvariantCulture)).Append(g.interactable ? "" : " locked").Append(g.blocksRaycasts ? "" : " noinput"); break;
                     case Image i:
+                        Colour(sb, i.color);
                         if (!i.enabled) sb.Append(" image(off)");
                         else if (i.sprite) sb.Append(" sprite=" + (i.sprite.name.Length > 0 ? i.sprite.name : $"{i.sprite.rect.width}x{i.sprite.rect.height}"));
                         if (i.fillAmount < 1) sb.Append(" fill=" + i.fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
                         break;
                     case RawImage r: if (r.texture) sb.Append($" texture={r.texture.width}x{r.texture.height}"); break;
+                    case GridLayoutGroup l: sb.Append($" cells={l.cellSize.x:0.#}x{l.cellSize.y:0.#}"); break;
+                    case UnityEngine.Video.VideoPlayer v: sb.Append(v.isPlaying ? " video=playing" : " video=stopped").Append($" time={v.time:0.0}"); break;
+                    case Camera cam: sb.Append($" camera size={cam.orthographicSize:0.##} at ({cam.transform.position.x:0.##}, {cam.transform.position.y:0.##})"); break;
+                    case Shapes2D.Shape sh: sb.Append($" angles={sh.settings.startAngle:0}-{sh.settings.endAngle:0}"); break;
                 }
             }
             sb.Append('\n');

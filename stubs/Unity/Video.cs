@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Video.VideoPlayer: no picture; while playing, time advances with game
+// Stand-in for UnityEngine.Video.VideoPlayer: no picture; it plays when enabled (playOnAwake); while playing, time advances with game
 // time and loopPointReached is raised when it reaches length.
 namespace UnityEngine.Video
 {
@@ -11,6 +11,14 @@ namespace UnityEngine.Video
         public double time { get; set; }
         public bool isLooping { get; set; }
         public bool isPlaying { get; private set; }
+        public bool playOnAwake { get; set; } = true;
+
+        void OnEnable()
+        {
+            if (playOnAwake) Play();
+        }
+
+        void OnDisable() => isPlaying = false;
 
         public void Play() => isPlaying = true;
         public void Pause() => isPlaying = false;

@@ -40,7 +40,14 @@ void *shSHMCamImageForUnityNativeGLCall(void *l, void *r, void *rgb)
     return (void *)noop_render;
 }
 
-int shSHMReaderOpen(void) { int ok; LOCKED(ok = st.loaded); return ok ? 1 : 0; }
+int shSHMReaderOpen(void)
+{
+    int ok;
+    LOCKED(ok = st.loaded);
+    fprintf(stderr, "[sharphmd] reader open: %s\n", ok ? "ok" : "no state file");
+    fflush(stderr);
+    return ok ? 1 : 0;
+}
 int shSHMReaderClose(void) { return 1; }
 
 void shSHMGetImuData28byte(uint8_t *p)
