@@ -51,7 +51,7 @@ namespace Launcher.Tests
         internal LauncherRun(string hmd, string steam = "running=0\n", string prefs = "", string web = "http://127.0.0.1:9/", IDictionary<string, string> env = null, string dir = null, string steamInstall = null)
         {
             if (dir != null) Dir = dir;
-            File.WriteAllText(HmdState, hmd);
+            if (hmd != null) File.WriteAllText(HmdState, hmd);
             File.WriteAllText(SteamState, steam);
             File.WriteAllText(Path.Combine(Dir, "prefs.txt"), prefs);
             var info = new ProcessStartInfo("mono", Path.Combine(RepoRoot, "bin", "Release", "net48", "Launcher.exe"))
@@ -145,7 +145,16 @@ namespace Launcher.Tests
             return process.ExitCode;
         }
 
+        /// <summary>Sends a command whose answer may never come, as when the program quits meanwhile.</summary>
+        internal void SendOnly(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            process.StandardInput.Flush();
+        }
+
         internal bool WaitForExit(int ms) => process.WaitForExit(ms);
+
+        internal int ExitCode => process.ExitCode;
 
         /// <summary>Starts the SteamVR stand-in, as a user starts SteamVR.</summary>
         internal static Process StartSteamVR()
