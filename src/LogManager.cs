@@ -82,13 +82,7 @@ public class LogManager : MonoBehaviour
     /// </summary>
     public void Quit()
     {
-        lock (_executionQueue)
-        {
-            while (_executionQueue.Count > 0)
-            {
-                _executionQueue.Dequeue().Invoke();
-            }
-        }
+        Update();
     }
 
     public static void LogError(string msg)
