@@ -5,6 +5,7 @@ build:
 	dotnet build Launcher.csproj -c Release
 
 test:
+	-grep -q www.vendor.example /etc/hosts || echo "127.0.0.1 www.vendor.example" >> /etc/hosts
 	MONO_IOMAP=all dotnet test tests/Launcher.Tests.csproj -c Release
 
 clean:
