@@ -7,6 +7,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
+#include <time.h>
 
 #define MAX_KEYS 128
 
@@ -31,7 +32,12 @@ static int state_refresh(state_t *s)
     const char *path = state_path(s);
     struct stat st;
     if (!path || stat(path, &st) != 0) { s->count = 0; s->loaded = 0; return 0; }
-    if (s->loaded && st.st_mtim.tv_sec == s->mtime.tv_sec && st.st_mtim.tv_nsec == s->mtime.tv_nsec && st.st_size == s->size) return 1;
+    /* File times are coarse: two writes in one tick can leave time and size alike, so a file
+       changed within the last second is read again each time. */
+    struct timespec now;
+    clock_gettime(CLOCK_REALTIME, &now);
+    int recent = now.tv_sec - st.st_mtim.tv_sec < 2;
+    if (s->loaded && !recent && st.st_mtim.tv_sec == s->mtime.tv_sec && st.st_mtim.tv_nsec == s->mtime.tv_nsec && st.st_size == s->size) return 1;
     FILE *f = fopen(path, "r");
     if (!f) return 0;
     char line[400];
