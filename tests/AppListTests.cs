@@ -218,21 +218,17 @@ namespace Launcher.Tests
                 run.Logged("[shell32] open steam://advertise/620980");
                 Assert.DoesNotContain("PlayGameConfirm", run.Tree("Popups"));
 
-                using (var steamVR = LauncherRun.StartSteamVR())
+                using (new SteamVR())
                 {
-                    try
-                    {
-                        run.Send("wait 2");
-                        run.Send("click " + Store + "/450390");
-                        run.Send("click Popups/PlayGameConfirm/Play");
-                        run.Send("wait 0.2");
-                        run.Logged("[shell32] open steam://launch/450390");
+                    run.Send("wait 2");
+                    run.Send("click " + Store + "/450390");
+                    run.Send("click Popups/PlayGameConfirm/Play");
+                    run.Send("wait 0.2");
+                    run.Logged("[shell32] open steam://launch/450390");
 
-                        run.Send("click " + Store + "/450390");
-                        run.Send("click Popups/PlayGameConfirm/Return");
-                        Assert.DoesNotContain("PlayGameConfirm", run.Tree("Popups"));
-                    }
-                    finally { LauncherRun.Stop(steamVR); }
+                    run.Send("click " + Store + "/450390");
+                    run.Send("click Popups/PlayGameConfirm/Return");
+                    Assert.DoesNotContain("PlayGameConfirm", run.Tree("Popups"));
                 }
             }
         }

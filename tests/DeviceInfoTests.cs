@@ -54,10 +54,9 @@ namespace Launcher.Tests
                 var main = Text(run.Tree(Tab + "/Main"));
                 Assert.Contains("HmdUpdate button alpha=1\n    Text text=\"<size=20>本体アップデート</size>\\nアップデートが利用できます\"", main);
                 Assert.Contains("CtrlUpdate button alpha=0.38 locked noinput", main);
-                using (var steamVR = LauncherRun.StartSteamVR())
+                using (new SteamVR())
                 {
-                    try { run.Until("CtrlUpdate button alpha=1"); }
-                    finally { LauncherRun.Stop(steamVR); }
+                    run.Until("CtrlUpdate button alpha=1");
                 }
                 run.SetState("temp", "4");
                 run.Send("wait 0.5");
@@ -149,39 +148,35 @@ namespace Launcher.Tests
         public void ControllerUpdateWaitsForTheControllersThenPromptsEachSide()
         {
             using (var run = OnTab("upgrade=2\nl_pair=1\nr_pair=1\nl_battery=50\nr_battery=40\nupgrade_step=0\n"))
-            using (var steamVR = LauncherRun.StartSteamVR())
+            using (new SteamVR())
             {
-                try
-                {
-                    run.Until("CtrlUpdate button alpha=1");
-                    run.Send("click Canvas/DeviceInfo/Main/CtrlUpdate");
-                    run.Send("wait 0.5");
-                    Assert.Contains("Text text=\"コントローラを操作してください\"\n    OK button alpha=0.38 locked", Text(run.Tree(Tab)));
-                    run.SetState("press_x", "1");
-                    run.SetState("press_a", "1");
-                    run.Send("wait 0.3");
-                    run.SetState("press_x", "0");
-                    run.SetState("press_a", "0");
-                    run.Send("wait 0.3");
-                    Assert.Contains("Text text=\"コントローラをアップデートしますか？\"\n    OK button alpha=1\n", Text(run.Tree(Tab)));
-                    run.Send("wait 45");
-                    Assert.Contains("OK button alpha=0.38 locked", run.Tree(Tab));
-                    run.SetState("press_x", "1");
-                    run.SetState("press_a", "1");
-                    run.Send("wait 0.3");
-                    run.Send("click Canvas/DeviceInfo/CtrlUpdateConfirm/OK");
-                    Assert.Equal("1", run.State("upgrade_mode"));
+                run.Until("CtrlUpdate button alpha=1");
+                run.Send("click Canvas/DeviceInfo/Main/CtrlUpdate");
+                run.Send("wait 0.5");
+                Assert.Contains("Text text=\"コントローラを操作してください\"\n    OK button alpha=0.38 locked", Text(run.Tree(Tab)));
+                run.SetState("press_x", "1");
+                run.SetState("press_a", "1");
+                run.Send("wait 0.3");
+                run.SetState("press_x", "0");
+                run.SetState("press_a", "0");
+                run.Send("wait 0.3");
+                Assert.Contains("Text text=\"コントローラをアップデートしますか？\"\n    OK button alpha=1\n", Text(run.Tree(Tab)));
+                run.Send("wait 45");
+                Assert.Contains("OK button alpha=0.38 locked", run.Tree(Tab));
+                run.SetState("press_x", "1");
+                run.SetState("press_a", "1");
+                run.Send("wait 0.3");
+                run.Send("click Canvas/DeviceInfo/CtrlUpdateConfirm/OK");
+                Assert.Equal("1", run.State("upgrade_mode"));
 
-                    run.SetState("upgrade_progress", "30");
-                    run.Send("wait 0.5");
-                    Assert.Contains("CtrlPressBanner\n    Left", Text(run.Tree(Tab)));
-                    run.SetState("upgrade_progress", "60");
-                    run.Send("wait 0.5");
-                    Assert.Contains("CtrlPressBanner\n    Right", Text(run.Tree(Tab)));
-                    run.SetState("upgrade_step", "10");
-                    run.Until("CtrlUpdateFinish");
-                }
-                finally { LauncherRun.Stop(steamVR); }
+                run.SetState("upgrade_progress", "30");
+                run.Send("wait 0.5");
+                Assert.Contains("CtrlPressBanner\n    Left", Text(run.Tree(Tab)));
+                run.SetState("upgrade_progress", "60");
+                run.Send("wait 0.5");
+                Assert.Contains("CtrlPressBanner\n    Right", Text(run.Tree(Tab)));
+                run.SetState("upgrade_step", "10");
+                run.Until("CtrlUpdateFinish");
             }
         }
 
@@ -189,22 +184,18 @@ namespace Launcher.Tests
         public void ControllerUpdateStopsOnALowBatteryAndIsReadyWithoutControllers()
         {
             using (var run = OnTab("upgrade=2\nl_pair=1\nr_pair=1\nl_battery=50\nr_battery=20\npress_x=1\npress_a=1\n"))
-            using (var steamVR = LauncherRun.StartSteamVR())
+            using (new SteamVR())
             {
-                try
-                {
-                    run.Until("CtrlUpdate button alpha=1");
-                    run.Send("click Canvas/DeviceInfo/Main/CtrlUpdate");
-                    run.Send("wait 0.5");
-                    Assert.Contains("NoBattery", run.Tree(Tab));
-                    run.Send("click Canvas/DeviceInfo/NoBattery/Return");
-                    run.SetState("l_pair", "0");
-                    run.SetState("r_pair", "0");
-                    run.Send("click Canvas/DeviceInfo/Main/CtrlUpdate");
-                    run.Send("wait 0.2");
-                    Assert.Contains("OK button alpha=1\n", Text(run.Tree(Tab)));
-                }
-                finally { LauncherRun.Stop(steamVR); }
+                run.Until("CtrlUpdate button alpha=1");
+                run.Send("click Canvas/DeviceInfo/Main/CtrlUpdate");
+                run.Send("wait 0.5");
+                Assert.Contains("NoBattery", run.Tree(Tab));
+                run.Send("click Canvas/DeviceInfo/NoBattery/Return");
+                run.SetState("l_pair", "0");
+                run.SetState("r_pair", "0");
+                run.Send("click Canvas/DeviceInfo/Main/CtrlUpdate");
+                run.Send("wait 0.2");
+                Assert.Contains("OK button alpha=1\n", Text(run.Tree(Tab)));
             }
         }
 

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Xunit;
 
 namespace Launcher.Tests
@@ -103,18 +102,14 @@ namespace Launcher.Tests
             {
                 Assert.Contains("HmdUpdateBanner", run.Tree(Main));
                 Assert.DoesNotContain("CtrlUpdateBanner", run.Tree(Main));
-                using (var steamVR = LauncherRun.StartSteamVR())
+                using (new SteamVR())
                 {
-                    try
-                    {
-                        run.Until("CtrlUpdateBanner");
-                        run.SetState("temp", "4");
-                        run.Send("wait 0.5");
-                        Assert.DoesNotContain("Banner", run.Tree(Main));
-                        run.SetState("temp", "0");
-                        run.Until("HmdUpdateBanner");
-                    }
-                    finally { LauncherRun.Stop(steamVR); }
+                    run.Until("CtrlUpdateBanner");
+                    run.SetState("temp", "4");
+                    run.Send("wait 0.5");
+                    Assert.DoesNotContain("Banner", run.Tree(Main));
+                    run.SetState("temp", "0");
+                    run.Until("HmdUpdateBanner");
                 }
                 run.Send("click Canvas/Home/Main/HmdUpdateBanner/Button");
                 Assert.Contains("DeviceInfoTab toggle=on", run.Tree("Canvas/Header/Tabs"));
@@ -128,33 +123,29 @@ namespace Launcher.Tests
             {
                 Assert.Contains("Explanation", run.Tree(Ctrls));
                 Assert.Contains("ConnectCtrl alpha=0.38 locked", run.Tree(Ctrls));
-                using (var steamVR = LauncherRun.StartSteamVR())
+                using (new SteamVR())
                 {
-                    try
-                    {
-                        run.Until("Text text=\"85%\"");
-                        var ctrls = run.Tree(Ctrls);
-                        Assert.Contains("State text=\"未接続\"", ctrls);
-                        Assert.Contains("CancelCtrl", ctrls);
-                        Assert.DoesNotContain("ConnectCtrl", ctrls);
-                        Assert.DoesNotContain("Explanation", ctrls);
+                    run.Until("Text text=\"85%\"");
+                    var ctrls = run.Tree(Ctrls);
+                    Assert.Contains("State text=\"未接続\"", ctrls);
+                    Assert.Contains("CancelCtrl", ctrls);
+                    Assert.DoesNotContain("ConnectCtrl", ctrls);
+                    Assert.DoesNotContain("Explanation", ctrls);
 
-                        run.SetState("l_pair", "0");
-                        run.SetState("r_pair", "0");
-                        run.SetState("l_connect", "0");
-                        run.Until("State text=\"未登録\"");
-                        Assert.Contains("ConnectCtrl alpha=1\n", run.Tree(Ctrls).Replace("\r", ""));
-                    }
-                    finally { LauncherRun.Stop(steamVR); }
+                    run.SetState("l_pair", "0");
+                    run.SetState("r_pair", "0");
+                    run.SetState("l_connect", "0");
+                    run.Until("State text=\"未登録\"");
+                    Assert.Contains("ConnectCtrl alpha=1\n", run.Tree(Ctrls).Replace("\r", ""));
                 }
                 run.Until("Explanation");
                 Assert.Contains("ConnectCtrl alpha=0.38 locked", run.Tree(Ctrls));
             }
         }
 
-        static Process PairingReady(LauncherRun run)
+        static SteamVR PairingReady(LauncherRun run)
         {
-            var steamVR = LauncherRun.StartSteamVR();
+            var steamVR = new SteamVR();
             run.Until("ConnectCtrl alpha=1");
             run.Send("click Canvas/Home/Main/Controllers/ConnectCtrl/Button");
             return steamVR;
@@ -164,28 +155,24 @@ namespace Launcher.Tests
         public void PairingShowsProgressLocksTheTabsAndReturns()
         {
             using (var run = Connected())
-            using (var steamVR = PairingReady(run))
+            using (PairingReady(run))
             {
-                try
-                {
-                    var pairing = run.Tree("Canvas/Home/Pairing");
-                    Assert.Equal(2, pairing.Split(new[] { "検索中..." }, System.StringSplitOptions.None).Length - 1);
-                    Assert.Contains("DeviceInfoTab toggle=off(disabled)", run.Tree("Canvas/Header/Tabs"));
-                    run.Logged("[user32] close button disabled");
-                    Assert.DoesNotContain("Main", run.Tree("Canvas/Home"));
+                var pairing = run.Tree("Canvas/Home/Pairing");
+                Assert.Equal(2, pairing.Split(new[] { "検索中..." }, System.StringSplitOptions.None).Length - 1);
+                Assert.Contains("DeviceInfoTab toggle=off(disabled)", run.Tree("Canvas/Header/Tabs"));
+                run.Logged("[user32] close button disabled");
+                Assert.DoesNotContain("Main", run.Tree("Canvas/Home"));
 
-                    run.SetState("l_pair", "1");
-                    run.Until("Text text=\"登録済み\"");
-                    run.SetState("r_pair", "1");
-                    run.Until("PairedDescription");
+                run.SetState("l_pair", "1");
+                run.Until("Text text=\"登録済み\"");
+                run.SetState("r_pair", "1");
+                run.Until("PairedDescription");
 
-                    run.Send("click Canvas/Home/Pairing/Return");
-                    Assert.Contains("Main", run.Tree("Canvas/Home"));
-                    Assert.Equal("2", run.State("tc_request"));
-                    Assert.Contains("DeviceInfoTab toggle=off\n", run.Tree("Canvas/Header/Tabs").Replace("\r", ""));
-                    run.Logged("[user32] close button enabled");
-                }
-                finally { LauncherRun.Stop(steamVR); }
+                run.Send("click Canvas/Home/Pairing/Return");
+                Assert.Contains("Main", run.Tree("Canvas/Home"));
+                Assert.Equal("2", run.State("tc_request"));
+                Assert.Contains("DeviceInfoTab toggle=off\n", run.Tree("Canvas/Header/Tabs").Replace("\r", ""));
+                run.Logged("[user32] close button enabled");
             }
         }
 
@@ -195,30 +182,26 @@ namespace Launcher.Tests
             using (var run = Connected("tc_result=0\n"))
             using (var steamVR = PairingReady(run))
             {
-                try
-                {
-                    run.Send("wait 0.2");
-                    Assert.Contains("CtrlConnectFailure", run.Tree("Popups"));
-                    run.Send("wait 1.5");
-                    run.Send("click Popups/CtrlConnectFailure/Close");
-                    Assert.Contains("Main", run.Tree("Canvas/Home"));
+                run.Send("wait 0.2");
+                Assert.Contains("CtrlConnectFailure", run.Tree("Popups"));
+                run.Send("wait 1.5");
+                run.Send("click Popups/CtrlConnectFailure/Close");
+                Assert.Contains("Main", run.Tree("Canvas/Home"));
 
-                    run.SetState("tc_result", "1");
-                    run.Send("click Canvas/Home/Main/Controllers/ConnectCtrl/Button");
-                    run.Send("wait 114");
-                    Assert.DoesNotContain("CtrlConnectFailure", run.Tree("Popups"));
-                    run.Send("wait 2");
-                    Assert.Contains("CtrlConnectFailure", run.Tree("Popups"));
-                    run.Send("wait 1.5");
-                    run.Send("click Popups/CtrlConnectFailure/Close");
+                run.SetState("tc_result", "1");
+                run.Send("click Canvas/Home/Main/Controllers/ConnectCtrl/Button");
+                run.Send("wait 114");
+                Assert.DoesNotContain("CtrlConnectFailure", run.Tree("Popups"));
+                run.Send("wait 2");
+                Assert.Contains("CtrlConnectFailure", run.Tree("Popups"));
+                run.Send("wait 1.5");
+                run.Send("click Popups/CtrlConnectFailure/Close");
 
-                    run.Send("click Canvas/Home/Main/Controllers/ConnectCtrl/Button");
-                    Assert.Contains("Pairing", run.Tree("Canvas/Home"));
-                    LauncherRun.Stop(steamVR);
-                    run.Until("  Main\n    Hmd");
-                    Assert.DoesNotContain("Pairing", run.Tree("Canvas/Home"));
-                }
-                finally { LauncherRun.Stop(steamVR); }
+                run.Send("click Canvas/Home/Main/Controllers/ConnectCtrl/Button");
+                Assert.Contains("Pairing", run.Tree("Canvas/Home"));
+                steamVR.Dispose();
+                run.Until("  Main\n    Hmd");
+                Assert.DoesNotContain("Pairing", run.Tree("Canvas/Home"));
             }
         }
 
@@ -226,26 +209,22 @@ namespace Launcher.Tests
         public void CancellingThePairingForgetsTheControllersOnlyOnDelete()
         {
             using (var run = Connected("l_pair=1\nr_pair=1\nl_connect=1\nr_connect=1\n"))
-            using (var steamVR = LauncherRun.StartSteamVR())
+            using (new SteamVR())
             {
-                try
-                {
-                    run.Until("CancelCtrl");
-                    run.Send("click Canvas/Home/Main/Controllers/CancelCtrl/Button");
-                    run.Send("wait 1.5");
-                    run.Send("click Popups/CtrlDisconnect/Return");
-                    Assert.DoesNotContain("CtrlDisconnect", run.Tree("Popups"));
-                    Assert.Null(run.State("tc_request"));
+                run.Until("CancelCtrl");
+                run.Send("click Canvas/Home/Main/Controllers/CancelCtrl/Button");
+                run.Send("wait 1.5");
+                run.Send("click Popups/CtrlDisconnect/Return");
+                Assert.DoesNotContain("CtrlDisconnect", run.Tree("Popups"));
+                Assert.Null(run.State("tc_request"));
 
-                    run.Send("click Canvas/Home/Main/Controllers/CancelCtrl/Button");
-                    run.Send("wait 1.5");
-                    run.Send("click Popups/CtrlDisconnect/Delete");
-                    Assert.Equal("3", run.State("tc_request"));
-                    var ctrls = run.Tree(Ctrls);
-                    Assert.DoesNotContain("Charge", ctrls);
-                    Assert.Contains("ConnectCtrl", ctrls);
-                }
-                finally { LauncherRun.Stop(steamVR); }
+                run.Send("click Canvas/Home/Main/Controllers/CancelCtrl/Button");
+                run.Send("wait 1.5");
+                run.Send("click Popups/CtrlDisconnect/Delete");
+                Assert.Equal("3", run.State("tc_request"));
+                var ctrls = run.Tree(Ctrls);
+                Assert.DoesNotContain("Charge", ctrls);
+                Assert.Contains("ConnectCtrl", ctrls);
             }
         }
 

@@ -156,24 +156,27 @@ namespace Launcher.Tests
 
         internal int ExitCode => process.ExitCode;
 
-        /// <summary>Starts the SteamVR stand-in, as a user starts SteamVR.</summary>
-        internal static Process StartSteamVR()
-        {
-            var p = Process.Start(new ProcessStartInfo(Path.Combine(RepoRoot, "bin", "Release", "net48", "vrmonitor")) { UseShellExecute = false, RedirectStandardError = true });
-            for (int i = 0; i < 50 && !Process.GetProcessesByName("vrmonitor").Any(x => x.Id == p.Id); i++) System.Threading.Thread.Sleep(100);
-            return p;
-        }
-
-        internal static void Stop(Process steamVR)
-        {
-            if (!steamVR.HasExited) steamVR.Kill();
-            steamVR.WaitForExit();
-        }
-
         public void Dispose()
         {
             try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
             process.Dispose();
+        }
+    }
+
+    /// <summary>The SteamVR stand-in, started as a user starts SteamVR, running until disposed.</summary>
+    internal sealed class SteamVR : IDisposable
+    {
+        readonly Process process = Process.Start(new ProcessStartInfo(Path.Combine(LauncherRun.RepoRoot, "bin", "Release", "net48", "vrmonitor")) { UseShellExecute = false, RedirectStandardError = true });
+
+        internal SteamVR()
+        {
+            for (int i = 0; i < 50 && !Process.GetProcessesByName("vrmonitor").Any(x => x.Id == process.Id); i++) System.Threading.Thread.Sleep(100);
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) process.Kill();
+            process.WaitForExit();
         }
     }
 }

@@ -30,7 +30,6 @@ namespace UniRx
     public sealed class Subject<T> : ISubject<T>, IDisposable
     {
         readonly RxSubjects.Subject<T> inner = new RxSubjects.Subject<T>();
-        public bool HasObservers => inner.HasObservers;
         public void OnNext(T value) => inner.OnNext(value);
         public void OnError(Exception error) => inner.OnError(error);
         public void OnCompleted() => inner.OnCompleted();
@@ -41,7 +40,6 @@ namespace UniRx
     public interface IReadOnlyReactiveProperty<T> : IObservable<T>
     {
         T Value { get; }
-        bool HasValue { get; }
     }
 
     public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
@@ -69,8 +67,6 @@ namespace UniRx
                 changes.OnNext(value);
             }
         }
-
-        public bool HasValue => true;
 
         public IDisposable Subscribe(IObserver<T> observer)
         {
@@ -117,18 +113,15 @@ namespace UniRx
     {
         class AnonymousObserver<T> : IObserver<T>
         {
-            readonly Action<T> onNext; readonly Action<Exception> onError; readonly Action onCompleted;
-            public AnonymousObserver(Action<T> onNext, Action<Exception> onError, Action onCompleted)
-            { this.onNext = onNext; this.onError = onError; this.onCompleted = onCompleted; }
+            readonly Action<T> onNext; readonly Action<Exception> onError;
+            public AnonymousObserver(Action<T> onNext, Action<Exception> onError) { this.onNext = onNext; this.onError = onError; }
             public void OnNext(T value) => onNext(value);
             public void OnError(Exception error) { if (onError != null) onError(error); else Debug.LogException(error); }
-            public void OnCompleted() => onCompleted?.Invoke();
+            public void OnCompleted() { }
         }
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source) => source.Subscribe(new AnonymousObserver<T>(_ => { }, null, null));
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => source.Subscribe(new AnonymousObserver<T>(onNext, null, null));
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) => source.Subscribe(new AnonymousObserver<T>(onNext, onError, null));
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) => source.Subscribe(new AnonymousObserver<T>(onNext, onError, onCompleted));
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => source.Subscribe(new AnonymousObserver<T>(onNext, null));
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) => source.Subscribe(new AnonymousObserver<T>(onNext, onError));
 
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) => RxLinq.Where(source, predicate);
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector) => RxLinq.Select(source, selector);
@@ -138,7 +131,6 @@ namespace UniRx
         public static IObservable<T> Switch<T>(this IObservable<IObservable<T>> sources) => RxLinq.Switch(sources);
         public static IObservable<T> Empty<T>() => RxLinq.Empty<T>();
         public static IObservable<Unit> AsUnitObservable<T>(this IObservable<T> source) => RxLinq.Select(source, _ => Unit.Default);
-        public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => RxLinq.TakeUntil(source, other);
 
         public static IObservable<TR> CombineLatest<T1, T2, T3, TR>(this IObservable<T1> s1, IObservable<T2> s2, IObservable<T3> s3, Func<T1, T2, T3, TR> selector) =>
             RxLinq.CombineLatest(s1, s2, s3, selector);

@@ -17,9 +17,6 @@ namespace Cysharp.Threading.Tasks
         internal UniTask(Task task) { this.task = task; }
 
         public TaskAwaiter GetAwaiter() => (task ?? Task.CompletedTask).GetAwaiter();
-        public Task AsTask() => task ?? Task.CompletedTask;
-
-        public static UniTask CompletedTask => new UniTask(Task.CompletedTask);
 
         /// <summary>Completes in the first frame, at that point of the loop, where the predicate is true.</summary>
         public static UniTask WaitUntil(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update)

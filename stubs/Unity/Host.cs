@@ -198,10 +198,6 @@ namespace UnityEngine
             {
                 if (c is EventTrigger et) et.Execute(type, data);
                 if (type == EventTriggerType.PointerUp && c is IPointerUpHandler up) up.OnPointerUp(data);
-                if (type == EventTriggerType.PointerDown && c is IPointerDownHandler dn) dn.OnPointerDown(data);
-                if (type == EventTriggerType.PointerEnter && c is IPointerEnterHandler en) en.OnPointerEnter(data);
-                if (type == EventTriggerType.PointerExit && c is IPointerExitHandler ex) ex.OnPointerExit(data);
-                if (type == EventTriggerType.PointerClick && c is IPointerClickHandler cl) cl.OnPointerClick(data);
             }
         }
 

@@ -11,7 +11,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         internal byte[] bytes;
-        public byte[] data => bytes;
         public string text => bytes == null ? null : System.Text.Encoding.UTF8.GetString(bytes);
         internal virtual void Complete() { }
     }
@@ -42,14 +41,11 @@ namespace UnityEngine.Networking
         static readonly HttpClient client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
         public string url { get; set; }
-        public string method { get; set; } = "GET";
         /// <summary>Seconds; 0 means no timeout.</summary>
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
-        public bool isDone => result != Result.InProgress;
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri };
 
@@ -76,7 +72,6 @@ namespace UnityEngine.Networking
                     var path = new Uri(url).LocalPath;
                     downloadHandler.bytes = await Task.Run(() => File.ReadAllBytes(path)).ConfigureAwait(false);
                     downloadHandler.Complete();
-                    responseCode = 200;
                     result = Result.Success;
                     return;
                 }
@@ -86,11 +81,10 @@ namespace UnityEngine.Networking
                     if (timeout > 0) cts.CancelAfter(TimeSpan.FromSeconds(timeout));
                     using (var resp = await client.GetAsync(target, cts.Token).ConfigureAwait(false))
                     {
-                        responseCode = (long)resp.StatusCode;
                         downloadHandler.bytes = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                         if (!resp.IsSuccessStatusCode)
                         {
-                            error = "HTTP/1.1 " + responseCode + " " + resp.ReasonPhrase;
+                            error = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
                             result = Result.ProtocolError;
                             return;
                         }

@@ -51,7 +51,7 @@ namespace UnityEngine
             var clone = Cloner.CloneHierarchy(go, null, map);
             Cloner.CopyFields(map);
             clone.name = go.name + "(Clone)";
-            Player.ActivateIfNeeded(clone);
+            Player.Activate(clone);
             return original is GameObject ? clone : map[original];
         }
 
@@ -60,10 +60,7 @@ namespace UnityEngine
         public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
-    }
+    public class ScriptableObject : Object { }
 
     public class Component : Object
     {
@@ -76,8 +73,6 @@ namespace UnityEngine
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
     }
 
     public class Behaviour : Component
@@ -95,7 +90,7 @@ namespace UnityEngine
                 if (_enabled == value) return;
                 _enabled = value;
                 if (go == null || !go.activeInHierarchy || go.isPrefab) return;
-                if (value) Player.EnableBehaviour(this); else Player.DisableBehaviour(this);
+                if (value) Player.AwakeAndEnable(this); else Player.DisableBehaviour(this);
             }
         }
 
@@ -112,11 +107,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = Player.FindMethod(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(IEnumerator routine) => Player.StopCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine)
         {
@@ -126,10 +116,7 @@ namespace UnityEngine
         public void StopAllCoroutines() => Player.StopAllCoroutines(this);
         public void Invoke(string methodName, float time) => Player.AddInvoke(this, methodName, time, -1);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Player.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
+        public void CancelInvoke() => Player.CancelInvoke(this);
     }
 
     public class GameObject : Object
@@ -163,8 +150,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => !destroyed && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public void SetActive(bool value)
         {
@@ -225,8 +210,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInChildren<T>() => Descendants(this, false).SelectMany(g => g.GetComponents<T>()).ToArray();
-
         internal static IEnumerable<GameObject> Descendants(GameObject root, bool includeInactive)
         {
             if (!includeInactive && !root.activeInHierarchy) yield break;
@@ -237,8 +220,6 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => Player.Find(name);
-
-        public void SendMessage(string methodName) => Player.SendMessage(this, methodName);
     }
 
     public class Transform : Component, IEnumerable
@@ -247,9 +228,7 @@ namespace UnityEngine
         Transform _parent;
 
         public Vector3 position { get; set; }
-        public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
-        public Vector3 eulerAngles { get; set; }
 
         public Transform parent
         {
@@ -257,7 +236,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public Transform root => _parent == null ? this : _parent.root;
         public int childCount => children.Count;
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
@@ -288,8 +266,6 @@ namespace UnityEngine
             return cur;
         }
 
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (_parent == null) return;
@@ -298,16 +274,12 @@ namespace UnityEngine
             list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
         }
 
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; }
-        public Vector2 anchoredPosition { get; set; }
         /// <summary>When set, the rect spans the window less these margins (a stretched UI element).</summary>
         public Vector2? stretchMargin { get; set; }
 

@@ -64,21 +64,7 @@ namespace UnityEngine
             }
         }
 
-        internal static GameObject Find(string name)
-        {
-            if (name.Contains("/"))
-            {
-                var first = name.TrimStart('/').Split('/')[0];
-                foreach (var r in AllObjects(false).Where(g => g.transform.parent == null && g.name == first))
-                {
-                    var rest = name.TrimStart('/').Substring(first.Length).TrimStart('/');
-                    var t = rest.Length == 0 ? r.transform : r.transform.Find(rest);
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
-            return AllObjects(false).FirstOrDefault(g => g.name == name);
-        }
+        internal static GameObject Find(string name) => AllObjects(false).FirstOrDefault(g => g.name == name);
 
         /// <summary>Marks a built hierarchy as a prefab asset: out of the scene, no messages.</summary>
         internal static void MakePrefab(GameObject go)
@@ -120,11 +106,6 @@ namespace UnityEngine
             return null;
         }
 
-        internal static void SendMessage(GameObject go, string name)
-        {
-            foreach (var b in go.components.OfType<Behaviour>().ToList()) Send(b, name);
-        }
-
         internal static void AwakeAndEnable(Behaviour b)
         {
             if (!b.awoken)
@@ -139,19 +120,12 @@ namespace UnityEngine
             }
         }
 
-        internal static void EnableBehaviour(Behaviour b) => AwakeAndEnable(b);
-
         internal static void DisableBehaviour(Behaviour b)
         {
             if (!b.enableCalled) return;
             b.enableCalled = false;
             b.RaiseDisabled();
             Send(b, "OnDisable");
-        }
-
-        internal static void ActivateIfNeeded(GameObject go)
-        {
-            if (go.activeInHierarchy) Activate(go);
         }
 
         internal static void Activate(GameObject go)
@@ -295,7 +269,6 @@ namespace UnityEngine
                 case WaitForEndOfFrame _: return false;
                 case WaitForSeconds _: return Time.time >= co.resumeAt;
                 case AsyncOperation op: return op.isDone;
-                case CustomYieldInstruction cy: return !cy.keepWaiting;
                 case Coroutine _: return co.child == null || co.child.done;
                 case IEnumerator _: return co.child == null || co.child.done;
                 default: return true;
@@ -323,14 +296,9 @@ namespace UnityEngine
             lock (invokes) invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
         }
 
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
+        internal static void CancelInvoke(MonoBehaviour owner)
         {
-            lock (invokes) invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            lock (invokes) return invokes.Any(i => i.owner == owner && i.method == method);
+            lock (invokes) invokes.RemoveAll(i => i.owner == owner);
         }
 
         static void RunInvokes()
@@ -424,7 +392,6 @@ namespace UnityEngine
             for (int i = 0; i < g.transform.children.Count; i++) Collect(g.transform.children[i].gameObject, list);
         }
 
-        internal static event Action ScreenChanged;
         static int lastW = -1, lastH = -1;
 
         /// <summary>Runs one frame: time, Start, Update, timers, posted continuations, coroutines,
@@ -471,10 +438,7 @@ namespace UnityEngine
                 bool first = lastW < 0;
                 lastW = Screen.width; lastH = Screen.height;
                 if (!first)
-                {
-                    ScreenChanged?.Invoke();
                     foreach (var b in ActiveBehaviours()) Send(b, "OnRectTransformDimensionsChange");
-                }
             }
 
             RunCoroutines(true);

@@ -83,12 +83,6 @@ namespace TMPro
             list.transform.SetParent(transform, false);
             ((RectTransform)list.transform).sizeDelta = new Vector2(160, 30 * Math.Max(1, m_Options.Count));
         }
-
-        public void Hide()
-        {
-            if (list) Destroy(list);
-            list = null;
-        }
     }
 }
 

@@ -28,7 +28,6 @@ namespace UnityEngine
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
-        public static Vector2 one => new Vector2(1, 1);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public override string ToString() => $"({x}, {y})";
@@ -46,7 +45,6 @@ namespace UnityEngine
         public Vector3(float x, float y, float z = 0) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
-        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public override string ToString() => $"({x}, {y}, {z})";
@@ -64,7 +62,6 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
@@ -84,13 +81,11 @@ namespace UnityEngine
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
-        public static float Min(float a, float b) => a < b ? a : b;
-        public static float Abs(float f) => Math.Abs(f);
     }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        None = 0, Return = 13,
         KeypadEnter = 271, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
     }
 
@@ -100,10 +95,7 @@ namespace UnityEngine
         public static float time => (float)_time;
         public static double timeAsDouble => _time;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => deltaTime;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)(DateTime.UtcNow - start).TotalSeconds;
-        static readonly DateTime start = DateTime.UtcNow;
 
         internal static void Advance(float dt)
         {
@@ -123,7 +115,6 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta => Vector2.zero;
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKey(KeyCode key) => down.Contains(key);
         public static bool GetMouseButton(int button) => mouseHeld[button];
         public static bool GetMouseButtonDown(int button) => mouseDown[button];
         public static bool GetMouseButtonUp(int button) => mouseUp[button];
@@ -157,7 +148,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 1024;
         public static int height { get; private set; } = 768;
         public static float dpi => 96f;
-        public static bool fullScreen { get; set; }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -165,7 +155,6 @@ namespace UnityEngine
                 Debug.Log($"Screen.SetResolution {width}x{height}");
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 
@@ -188,8 +177,6 @@ namespace UnityEngine
         }
 
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying => true;
-        public static string persistentDataPath => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
         public static void Quit()
         {
@@ -219,9 +206,6 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) =>
             Load().TryGetValue(key, out var v) && int.TryParse(v, out var n) ? n : defaultValue;
-
-        public static string GetString(string key, string defaultValue = "") =>
-            Load().TryGetValue(key, out var v) ? v : defaultValue;
     }
 
     public static class Debug
@@ -234,7 +218,6 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write("log", message);
-        public static void LogWarning(object message) => Write("warning", message);
         public static void LogError(object message) => Write("error", message);
         public static void LogException(Exception e) => Write("exception", e);
     }
@@ -252,7 +235,6 @@ namespace UnityEngine
         }
 
         public static Object Load(string path) => assets.TryGetValue(path, out var o) ? o : null;
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 
     public class YieldInstruction { }
@@ -264,14 +246,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -325,11 +299,10 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, name = texture?.name ?? "" };
+            new Sprite { rect = rect, name = texture?.name ?? "" };
     }
 
     public class Texture : Object

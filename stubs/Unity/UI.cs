@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) => calls.Add(call);
         public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void RemoveAllListeners() => calls.Clear();
-        public int listenerCount => calls.Count;
         public void Invoke()
         {
             foreach (var c in calls.ToArray())
@@ -48,10 +47,6 @@ namespace UnityEngine.EventSystems
 {
     public interface IEventSystemHandler { }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 
     public class BaseEventData { }
 
@@ -66,7 +61,6 @@ namespace UnityEngine.EventSystems
     public class UIBehaviour : MonoBehaviour
     {
         public bool IsDestroyed() => this == null;
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 
     public class EventTrigger : MonoBehaviour
@@ -144,8 +138,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
     public class ToggleGroup : UIBehaviour
@@ -182,8 +174,6 @@ namespace UnityEngine.UI
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, false); } }
         public float value { get => m_Value; set => Set(value, true); }
 
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
         void Set(float input, bool notify)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
@@ -204,12 +194,10 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_FillAmount = 1f;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public Type type { get; set; }
     }
 
     public class RawImage : MaskableGraphic

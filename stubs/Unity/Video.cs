@@ -21,7 +21,6 @@ namespace UnityEngine.Video
         void OnDisable() => isPlaying = false;
 
         public void Play() => isPlaying = true;
-        public void Pause() => isPlaying = false;
         public void Stop() { isPlaying = false; time = 0; }
 
         void Update()

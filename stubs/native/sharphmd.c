@@ -16,7 +16,7 @@ static state_t st = STATE_INIT("SHARPHMD_STATE");
 
 #define LOCKED(expr) do { pthread_mutex_lock(&st.lock); state_refresh(&st); expr; pthread_mutex_unlock(&st.lock); } while (0)
 
-static int get_i(const char *k, int def) { int v; LOCKED(v = state_int(&st, k, def)); return v; }
+static int get_i(const char *k, int def) { return state_read_int(&st, k, def); }
 static void set_i(const char *k, int v) { LOCKED(state_set_int(&st, k, v)); }
 
 typedef struct {

@@ -102,6 +102,27 @@ static int state_int(state_t *s, const char *key, int def)
     return v ? (int)strtol(v, NULL, 0) : def;
 }
 
+/* The value of a key, read again from the file when it changed, under the lock. */
+static int state_read_int(state_t *s, const char *key, int def)
+{
+    pthread_mutex_lock(&s->lock);
+    state_refresh(s);
+    int v = state_int(s, key, def);
+    pthread_mutex_unlock(&s->lock);
+    return v;
+}
+
+/* Copies a text value into buf under the lock; NULL when the key is missing. */
+static const char *state_read_text(state_t *s, const char *key, char *buf, size_t n)
+{
+    pthread_mutex_lock(&s->lock);
+    state_refresh(s);
+    const char *v = state_get(s, key);
+    snprintf(buf, n, "%s", v ? v : "");
+    pthread_mutex_unlock(&s->lock);
+    return v ? buf : NULL;
+}
+
 static float state_float(state_t *s, const char *key, float def)
 {
     const char *v = state_get(s, key);

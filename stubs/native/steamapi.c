@@ -26,40 +26,14 @@ static int listed(const char *list, int id, long *value)
     return 0;
 }
 
-int SteamApi_Init(void)
-{
-    int running;
-    pthread_mutex_lock(&st.lock);
-    state_refresh(&st);
-    running = state_int(&st, "running", 0);
-    pthread_mutex_unlock(&st.lock);
-    return running ? 0 : 1;
-}
+int SteamApi_Init(void) { return state_read_int(&st, "running", 0) ? 0 : 1; }
 
 void SteamApi_Shutdown(void) { }
 
-int BLoggedOn(void) { int v; pthread_mutex_lock(&st.lock); state_refresh(&st); v = state_int(&st, "running", 0) && state_int(&st, "logged_on", 0); pthread_mutex_unlock(&st.lock); return v; }
-int BIsSteamRunning(void) { int v; pthread_mutex_lock(&st.lock); state_refresh(&st); v = state_int(&st, "running", 0); pthread_mutex_unlock(&st.lock); return v; }
-
-const char *GetPersonalName(void)
-{
-    pthread_mutex_lock(&st.lock);
-    state_refresh(&st);
-    const char *v = state_get(&st, "persona");
-    snprintf(persona, sizeof persona, "%s", v ? v : "");
-    pthread_mutex_unlock(&st.lock);
-    return v ? persona : NULL;
-}
-
-const char *GetUserNickname(void)
-{
-    pthread_mutex_lock(&st.lock);
-    state_refresh(&st);
-    const char *v = state_get(&st, "nick");
-    snprintf(nick, sizeof nick, "%s", v ? v : "");
-    pthread_mutex_unlock(&st.lock);
-    return v ? nick : NULL;
-}
+int BLoggedOn(void) { return state_read_int(&st, "running", 0) && state_read_int(&st, "logged_on", 0); }
+int BIsSteamRunning(void) { return state_read_int(&st, "running", 0); }
+const char *GetPersonalName(void) { return state_read_text(&st, "persona", persona, sizeof persona); }
+const char *GetUserNickname(void) { return state_read_text(&st, "nick", nick, sizeof nick); }
 
 int BIsAppInstalled(int appId)
 {
@@ -85,11 +59,7 @@ long long GetEarliestPurchaseUnixTime(int appId)
 int GetFriendAvatar(unsigned char **image, int *width, int *height, int size)
 {
     (void)size;
-    int n;
-    pthread_mutex_lock(&st.lock);
-    state_refresh(&st);
-    n = state_int(&st, "logged_on", 0) ? state_int(&st, "avatar", 0) : 0;
-    pthread_mutex_unlock(&st.lock);
+    int n = state_read_int(&st, "logged_on", 0) ? state_read_int(&st, "avatar", 0) : 0;
     *image = NULL; *width = *height = 0;
     if (n <= 0) return 0;
     unsigned char *p = malloc((size_t)n * n * 4);

@@ -17,11 +17,7 @@
 static unsigned int style = 0x00CF0000; /* WS_OVERLAPPEDWINDOW */
 static int close_enabled = 1;
 
-static void say(const char *fmt, const char *a, unsigned int b)
-{
-    fprintf(stderr, fmt, a, b);
-    fflush(stderr);
-}
+#define SAY(...) (fprintf(stderr, __VA_ARGS__), fflush(stderr))
 
 void *GetActiveWindow(void) { return HWND_MAIN; }
 
@@ -33,7 +29,7 @@ unsigned int SetWindowLong(void *hwnd, int index, unsigned int value)
     unsigned int old = style;
     if (index == -16 && value != style) {
         style = value;
-        say("[user32] %swindow style 0x%08X\n", "", style);
+        SAY("[user32] window style 0x%08X\n", style);
     }
     return old;
 }
@@ -51,7 +47,7 @@ int ShowWindow(void *hwnd, int cmd) { (void)hwnd; (void)cmd; return 1; }
 int SetWindowPos(void *hwnd, void *after, int x, int y, int cx, int cy, unsigned int flags)
 {
     (void)hwnd; (void)after; (void)x; (void)y; (void)cx; (void)cy;
-    say("[user32] %sSetWindowPos flags 0x%X\n", "", flags);
+    SAY("[user32] SetWindowPos flags 0x%X\n", flags);
     return 1;
 }
 
@@ -66,8 +62,7 @@ int EnableMenuItem(void *menu, int id, int flags)
         int enabled = (flags & 1) == 0;
         if (enabled != close_enabled) {
             close_enabled = enabled;
-            fprintf(stderr, "[user32] close button %s\n", enabled ? "enabled" : "disabled");
-            fflush(stderr);
+            SAY("[user32] close button %s\n", enabled ? "enabled" : "disabled");
         }
     }
     return old;
@@ -80,8 +75,7 @@ int DwmSetWindowAttribute(void *hwnd, int attr, unsigned int *value, int size)
     if (attr == 35) {
         unsigned int v = *value;
         unsigned int rgb = ((v & 0xFF) << 16) | (v & 0xFF00) | ((v >> 16) & 0xFF);
-        fprintf(stderr, "[dwmapi] caption color %06X\n", rgb);
-        fflush(stderr);
+        SAY("[dwmapi] caption color %06X\n", rgb);
     }
     return 0;
 }
@@ -151,14 +145,12 @@ int CloseHandle(void *h)
 }
 
 /* A Mono process handle is not a Windows one, so the image name cannot be looked up. */
-int QueryFullProcessImageNameW(void *h, int flags, uint16_t *name, int *size)
+int QueryFullProcessImageName(void *h, int flags, uint16_t *name, int *size)
 {
     (void)h; (void)flags; (void)name; (void)size;
     errno = 6; /* ERROR_INVALID_HANDLE */
     return 0;
 }
-
-int QueryFullProcessImageName(void *h, int flags, uint16_t *name, int *size) { return QueryFullProcessImageNameW(h, flags, name, size); }
 
 static void narrow(const uint16_t *w, char *out, size_t n)
 {
@@ -173,7 +165,6 @@ void *ShellExecuteW(void *hwnd, const uint16_t *op, const uint16_t *file, const 
     char o[64], f[1024];
     narrow(op, o, sizeof o);
     narrow(file, f, sizeof f);
-    fprintf(stderr, "[shell32] %s %s\n", o, f);
-    fflush(stderr);
+    SAY("[shell32] %s %s\n", o, f);
     return (void *)42;
 }
