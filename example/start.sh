@@ -1,9 +1,7 @@
 #!/bin/sh
 # The start: builds, then runs the launcher with its stand-ins: the headset and Steam state files
 # (copied into run/ on the first start; edit them there while it runs), the web stand-in, the
-# Steam install stand-in in the registry, www.vendor.example in /etc/hosts, MONO_IOMAP=all, and a
-# 120 DPI display (125 %), where the window's fixed size (WindowsScaling) is above the grid's
-# minimum (CellItemControl).
+# Steam install stand-in in the registry, www.vendor.example in /etc/hosts and MONO_IOMAP=all.
 # Console commands are read from standard input (see README.md).
 set -e
 cd "$(dirname "$0")/.."
@@ -20,4 +18,4 @@ web=$!
 trap 'kill $web 2>/dev/null' EXIT INT TERM
 cd example
 SHARPHMD_STATE="$run/hmd.state" STEAMAPI_STATE="$run/steamapi.state" UNITY_PLAYERPREFS="$run/prefs.txt" \
-UNITY_URL_REWRITE="http://127.0.0.1:$port/" WINDOWS_DPI="${WINDOWS_DPI:-120}" MONO_IOMAP=all mono ../bin/Release/net48/Launcher.exe
+UNITY_URL_REWRITE="http://127.0.0.1:$port/" MONO_IOMAP=all mono ../bin/Release/net48/Launcher.exe

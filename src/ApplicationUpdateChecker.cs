@@ -34,15 +34,15 @@ public class ApplicationUpdateChecker : MonoBehaviour
 
     private IEnumerator Start()
     {
+        //Version取得
+        VersionUtil.TryParseLinkVersion(Application.version, out currentVersion);
+
         // Without the user data folder the whole check is skipped, so no panel and no announcer.
         if (CheckUserDataDir() == false) { yield break; }
 
         //debug mode
         webRequestURL = "https://www.vendor.example/support/xrostella/public/software/ver.json";
         Log.Info("replase URL debugmode " + webRequestURL);
-
-        //Version取得
-        VersionUtil.TryParseLinkVersion(Application.version, out currentVersion);
 
         System.Version cachedTargetVersion = VersionUtil.ERROR_VERSION;
         DateTime lastChecked = DateTime.MinValue;

@@ -41,6 +41,7 @@ public class GridItemAdapter : MonoBehaviour
         _appStatus.gameObject.SetActive(true);
         _appStatus.text = steamAppBean.status.Title;
         _appStatus.color = steamAppBean.status.Color;
+        this.GetComponent<GridItemStatusControl>().CurrentAppStatus = steamAppBean.status.Status;
 
         Button btn = this.GetComponent<Button>();
         // Tiles are reused, so listeners are cleared before each bind to avoid launching several

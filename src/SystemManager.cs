@@ -279,6 +279,7 @@ public class SystemManager : MonoBehaviour
         _onChangehmdStatus.Value = false;
         _onChangeTempStatus.Value = false;
         _openHmd.OnNext(false);
+        _trackingLevel.OnNext(0);
         _hmdupgradeNotification.OnNext(false);
         _ctrlupgradeNotification.OnNext(false);
         _firmwareUpdateLimitNotification.OnNext(false);

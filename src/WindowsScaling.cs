@@ -23,8 +23,8 @@ public class WindowsScaling : MonoBehaviour
     private const uint WS_THICKFRAME = 0x00040000; //可変`ウィンドウ`を維持するために必要
 
     // 最小サイズの基本値（96DPI基準）
-    private const int MIN_WIDTH_BASE = 900;
-    private const int MIN_HEIGHT_BASE = 700;
+    private const int MIN_WIDTH_BASE = Common.SCREEN_MIN_WIDTH;
+    private const int MIN_HEIGHT_BASE = Common.SCREEN_MIN_HEIGHT;
 
     /// <summary>
     /// 96 DPI is the 100% scale on Windows, so 144 DPI gives a scale of 1.5.
@@ -116,7 +116,7 @@ public class WindowsScaling : MonoBehaviour
 
             // 最小サイズの計算
             m_nMinWidth = Mathf.RoundToInt(MIN_WIDTH_BASE * m_fDpiScale);
-            // At 144 DPI the base 900x700 becomes 1350x1050.
+            // At 144 DPI the base 1000x800 becomes 1500x1200.
             m_nMinHeight = Mathf.RoundToInt(MIN_HEIGHT_BASE * m_fDpiScale);
 
             // 初期解像度の設定
@@ -155,7 +155,7 @@ public class WindowsScaling : MonoBehaviour
             m_fDpiScale = Mathf.Max(1.0f, (float)Screen.dpi / STANDARD_DPI);
         }
 
-        // The result always stays in 1.0 to 4.0, so the window never drops below 900x700 and never
+        // The result always stays in 1.0 to 4.0, so the window never drops below 1000x800 and never
         // grows past four times that.
         m_fDpiScale = Mathf.Clamp(m_fDpiScale, 1.0f, 4.0f);
     }

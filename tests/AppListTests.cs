@@ -19,7 +19,7 @@ namespace Launcher.Tests
         static List<string> Tiles(LauncherRun run, string grid)
         {
             var tree = run.Tree(grid);
-            return Regex.Matches(tree, @"\n  (\d+) button\s+Image[^\n]*\n\s+Title text=""([^""]*)""\n\s+StatusBg\n\s+Status text=""([^""]*)""")
+            return Regex.Matches(tree, @"\n  (\d+) button\s+Image[^\n]*\n\s+Title text=""([^""]*)""\n\s+StatusBg[^\n]*\n\s+Status text=""([^""]*)""")
                 .Cast<Match>().Select(m => $"{m.Groups[1].Value} {m.Groups[2].Value} {m.Groups[3].Value}").ToList();
         }
 
@@ -206,6 +206,10 @@ namespace Launcher.Tests
                 run.Until("Slider slider=0.3");
                 run.Send("click Canvas/Header/Tabs/StoreTab");
                 UntilTiles(run, Store, "450390 The Lab インストール済み", "546560 Half-Life: Alyx 未インストール", "620980 Beat Saber インストール済み", "617830 SUPERHOT VR 未インストール");
+                Assert.Contains("StatusBg image(off)", run.Tree(Store + "/450390"));
+                run.Send("pointer enter " + Store + "/450390");
+                run.Send("pointer exit " + Store + "/450390");
+                Assert.Contains("Status text=\"インストール済み\" material=Gradient\n", run.Tree(Store + "/450390"));
                 run.Send("click " + Store + "/546560");
                 run.Send("wait 0.2");
                 run.Logged("[shell32] open steam://advertise/546560");
@@ -237,9 +241,22 @@ namespace Launcher.Tests
         public void SteamClientModeShowsTheUserAndPlaysInstallsOrBuys()
         {
             const string steam = "running=1\nlogged_on=1\npersona=Player One\ninstalled=450390\npurchases=546560:1700000000\navatar=64\n";
-            using (var web = new WebStub())
-            using (var run = new LauncherRun(Hmd, steam: steam, prefs: "UseSteamApi=1\n", web: web.Base))
+            // Logged off at start: the login button and tips show, my apps does not.
+            using (var run = new LauncherRun(Hmd, steam: steam.Replace("logged_on=1", "logged_on=0"), prefs: "UseSteamApi=1\n"))
             {
+                run.Until("Login button");
+                run.Send("wait 1.5");
+                run.Send("click Canvas/Header/Tabs/MyAppsTab");
+                var myApps = run.Tree("Canvas/MyApps");
+                Assert.Contains("LoginTips", myApps);
+                Assert.DoesNotContain("Content", myApps);
+            }
+            // Steam started after the launcher.
+            using (var web = new WebStub())
+            using (var run = new LauncherRun(Hmd, steam: "running=0\n", prefs: "UseSteamApi=1\n", web: web.Base))
+            {
+                run.Until("Login button");
+                File.WriteAllText(run.SteamState, steam);
                 run.Until("Name text=\"Player One\"");
                 run.Until("Avatar texture=64x64");
                 var header = run.Tree("Canvas/Header/UserPanel");

@@ -37,6 +37,11 @@ namespace Launcher.Tests
                 Assert.DoesNotContain("TrackingText", home);
                 Assert.DoesNotContain("Banner", home);
                 Assert.DoesNotContain("Explanation", home);
+
+                // Plugged in again, with the same tracking level as before.
+                run.SetState("status", "1");
+                run.Send("wait 0.5");
+                Assert.Contains("TrackingText", run.Tree(Main));
             }
         }
 

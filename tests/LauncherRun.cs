@@ -72,7 +72,6 @@ namespace Launcher.Tests
             info.EnvironmentVariables["UNITY_UNPACED"] = "1";
             info.EnvironmentVariables["UNITY_URL_REWRITE"] = web;
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
-            info.EnvironmentVariables["WINDOWS_DPI"] = "120";
             SetSteamInstallPath(steamInstall ?? Path.Combine(Dir, "nosteam"));
             foreach (var kv in env ?? new Dictionary<string, string>()) info.EnvironmentVariables[kv.Key] = kv.Value;
             process = new Process { StartInfo = info };

@@ -84,9 +84,8 @@ namespace Launcher.Tests
         [Fact]
         public void TheOtherMenuOpensTheLicenceAndTheVersion()
         {
-            var dir = TestSupport.NewFolder();
-            Directory.CreateDirectory(Path.Combine(dir, "data", "XrostellaLink"));
-            using (var run = new LauncherRun("status=1\n", dir: dir))
+            // A first start: no user-data folder yet.
+            using (var run = new LauncherRun("status=1\n"))
             {
                 run.Send("click Canvas/Header/Menu");
                 run.Send("click Popups/OtherTabPack/License");
@@ -112,7 +111,7 @@ namespace Launcher.Tests
             using (var run = new LauncherRun("status=1\n", env: new System.Collections.Generic.Dictionary<string, string> { ["WINDOWS_DPI"] = "144" }))
             {
                 run.Send("wait 1.5");
-                Assert.StartsWith("window 1350x1050", run.Tree());
+                Assert.StartsWith("window 1500x1200", run.Tree());
                 run.Logged("[dwmapi] caption color F7F7F7");
                 run.Logged("[user32] window style 0x000F0000");
                 run.Logged("[user32] window style 0x00C40000");
@@ -120,12 +119,10 @@ namespace Launcher.Tests
             using (var run = new LauncherRun("status=1\n", env: new System.Collections.Generic.Dictionary<string, string> { ["WINDOWS_DPI"] = "96" }))
             {
                 run.Send("wait 1.5");
-                Assert.StartsWith("window 900x700", run.Tree());
-                run.Send("click Canvas/Header/Tabs/StoreTab");
                 Assert.StartsWith("window 1000x800", run.Tree());
-                run.Send("click Canvas/Header/Tabs/HomeTab");
+                run.Send("click Canvas/Header/Tabs/StoreTab");
                 run.Send("wait 1.5");
-                Assert.StartsWith("window 900x700", run.Tree());
+                Assert.StartsWith("window 1000x800", run.Tree());
             }
         }
 

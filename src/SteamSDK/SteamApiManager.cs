@@ -57,6 +57,7 @@ namespace SteamSDK
 				UptateUser(false);
                 yield break;
             }
+            _EverInitialized = true;
             var loggedin = SteamApi.BLoggedOn();
             Log.Info("CheckLogin " + status + " " + loggedin + " " + _SteamUser.IsLoggedOn);
             // Raises the view update only on a change, so the per-interval poll does not reload

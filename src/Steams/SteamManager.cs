@@ -75,6 +75,10 @@ namespace Steams
 			{
 				m_LoginTipsPanel.SetActive(_IsRunningBySteamApi);
 			}
+			if (m_MyAppsPanel != null)
+			{
+				m_MyAppsPanel.SetActive(!_IsRunningBySteamApi);
+			}
 		}
 
 		private void OnSteamApiToggleClick()
