@@ -27,6 +27,7 @@ public class LoadAppsManager : MonoBehaviour
     /// </summary>
     public async Task LoadApps()
     {
+        _IsLoadFinish = false;
         _SteamApps.Clear();
         _MyApps.Clear();
         _DetailLoadedCount = 0;
@@ -47,13 +48,17 @@ public class LoadAppsManager : MonoBehaviour
         }
         
         var count = _BaseAppList.Count;
-        // Null entries leave their slot null in this array.
+        // Null entries get a task that is already complete, since WhenAll refuses a null slot.
         Task[] tasks = new Task[count];
         for (int i = 0; i < count; i++)
         {
             if (_BaseAppList[i] != null)
             {
                 tasks[i] = LoadApp(_BaseAppList[i]);
+            }
+            else
+            {
+                tasks[i] = Task.CompletedTask;
             }
         }
 

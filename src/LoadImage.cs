@@ -58,11 +58,11 @@ public class LoadImage : MonoBehaviour
 
     IEnumerator DownloadImage(string url, Image image)
     {
-        UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(url);
+        using UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(url);
         yield return webRequest.SendWebRequest();
         // On failure nothing is cached and the image keeps its old sprite, so the next call tries
         // the download again.
-        if (webRequest.result == UnityWebRequest.Result.ConnectionError || webRequest.result == UnityWebRequest.Result.ProtocolError)
+        if (webRequest.result != UnityWebRequest.Result.Success)
         {
             Log.Error("downloading new image Error: " + webRequest.error);
         }
@@ -74,7 +74,10 @@ public class LoadImage : MonoBehaviour
             // if this image was destroyed meanwhile.
             File.WriteAllBytes(Common.IMAGE_CACHE_PATH + url.GetHashCode().ToString(), bytes);
             Sprite sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
-            image.sprite = sprite;
+            if (image != null && !image.IsDestroyed())
+            {
+                image.sprite = sprite;
+            }
         }
     }
 
@@ -84,7 +87,7 @@ public class LoadImage : MonoBehaviour
         // Reading the cached file through UnityWebRequest keeps the load asynchronous, like the
         // download path.
         string localURL = "file:///" + path;
-        UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(localURL);
+        using UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(localURL);
         yield return webRequest.SendWebRequest();
         if (webRequest.result == UnityWebRequest.Result.Success)
         {

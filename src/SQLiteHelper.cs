@@ -50,24 +50,28 @@ public class SQLiteHelper
      }
  
      /// <summary>
-     /// An integrity failure or any exception deletes the database file and reopens, rebuilding an
-     /// empty database; if opening keeps failing this recurses without end.
+     /// An integrity failure, or a file that is not a database, deletes the database file and
+     /// reopens, rebuilding an empty database; any other failure, such as a locked file or a folder
+     /// that can't be written, keeps the file and returns false.
      /// </summary>
      public bool OpenConnection(string connectionString)
      {
         bool ret = false;
+        bool corrupt = false;
          try
          {
              _DbConnection = new SqliteConnection(connectionString);
              _DbConnection.Open();
              ret = DBCheck();
+             corrupt = !ret;
          }
          catch (Exception ex)
          {
             ret = false;
+            corrupt = ex is SqliteException se && (se.ErrorCode == SQLiteErrorCode.Corrupt || se.ErrorCode == SQLiteErrorCode.NotADatabase);
             Log.Error(ex.ToString());
          }
-        if (!ret) {
+        if (corrupt) {
              DeleteDB(Common. DATABASE_PATH);
              ret = OpenConnection(connectionString); 
          }
@@ -119,8 +123,7 @@ public class SQLiteHelper
          _DbCommand = (SqliteCommand)_DbConnection.CreateCommand();
          _DbCommand.Parameters.AddRange(parameters);
          _DbCommand.CommandText = queryString;
-         // Runs as a reader that is neither stored nor closed, unlike the other overload.
-         _DbCommand.ExecuteReader();
+         _DbCommand.ExecuteNonQuery();
      }
  
      public object ExecuteScalar(string queryString)
@@ -296,8 +299,11 @@ public class SQLiteHelper
             }
         }
         queryString = string.Format(queryString, tableName, cols);
-        // FieldCount is the number of result columns, which is 1 for COUNT(*), not the row count.
-        return ExecuteQuery(queryString, parameters).FieldCount;
+        using (SqliteDataReader reader = ExecuteQuery(queryString, parameters))
+        {
+            reader.Read();
+            return reader.GetInt32(0);
+        }
     }
 
     public SqliteDataReader ReadTable(string tableName, SqliteParameter[] parameters, string otherArgs)

@@ -148,10 +148,10 @@ public class SearchManager : MonoBehaviour
     {
         if (_SearchInputField != null)
         {
-            if(!string.IsNullOrEmpty(searchKey))
+            if(!string.IsNullOrEmpty(searchKey) && searchKey != _SearchInputField.text)
             {
                 // An empty key leaves the flag untouched, so clearing the field still runs the
-                // search normally.
+                // search normally; so does the key already in the field, which raises no change.
                 _IsSearching = false;
             }
             

@@ -91,6 +91,9 @@ namespace Launcher.Tests
             using (var run = new LauncherRun(Hmd, web: web.Base))
             {
                 web.Status["store.steampowered.com/appdetails/546560.json"] = 500;
+                // A null entry in the list is skipped.
+                const string list = "vendor.example/support/xrostella/public/reccomendation/xrostellalink_wl.json";
+                web.Files[list] = File.ReadAllText(Path.Combine(LauncherRun.RepoRoot, "stubs", "web", "data", list)).Replace("\"games\": [", "\"games\": [ null,");
                 run.Send("click Canvas/Header/Tabs/StoreTab");
                 UntilTiles(run, Store, "450390 The Lab 未インストール", "620980 Beat Saber 未インストール", "617830 SUPERHOT VR 未インストール", "546560 HL Alyx 未インストール");
             }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Mono.Data.Sqlite;
 using Xunit;
 
@@ -27,6 +28,8 @@ namespace Launcher.Tests
             Assert.True(app.isFree);
             Assert.Equal(8, app.totalPositive);
             Assert.Null(SteamAppDao.Instance.LoadSteamApp(571));
+            Assert.Equal(1, SQLiteHelper.Instance.ReadCountInTable("SteamApps", SteamAppBean.GetAppidParameter(570)));
+            Assert.Equal(0, SQLiteHelper.Instance.ReadCountInTable("SteamApps", SteamAppBean.GetAppidParameter(571)));
             Assert.Equal(4, DBVersionDao.Instance.GetVersion("Launcher.db").version);
 
             SQLiteHelper.Instance.CloseConnection();
@@ -35,6 +38,34 @@ namespace Launcher.Tests
                 c.Open();
                 Assert.Equal(new[] { "SteamApps", "VersionTable" }, Tables(c));
             }
+        }
+
+        [Fact]
+        public void ALockedOrUnreachableFileIsKeptAndOnlyACorruptOneIsRebuilt()
+        {
+            var path = TestSupport.FreshDatabase();
+            SteamAppDao.Instance.InsertSteamApp(new SteamAppBean { appId = 570, name = "Dota 2" });
+            TestSupport.FreshDatabase();
+            Common.DATABASE_PATH = path;
+            Common.DATABASE_URI = "URI=file:" + path + ";Default Timeout=1";
+            using (var c = new SqliteConnection("URI=file:" + path))
+            {
+                c.Open();
+                using (var cmd = new SqliteCommand("BEGIN EXCLUSIVE", c)) cmd.ExecuteNonQuery();
+                Assert.NotNull(SQLiteHelper.Instance);
+            }
+            Assert.Equal("Dota 2", SteamAppDao.Instance.LoadSteamApp(570).name);
+
+            TestSupport.FreshDatabase();
+            File.WriteAllText(path, "not a database, only some text that is long enough to be read as a header");
+            Assert.Null(SteamAppDao.Instance.LoadSteamApp(570));
+            Assert.True(SQLiteHelper.Instance.IsOpen);
+
+            // A folder that can't hold the file: opening fails once, without deleting and retrying.
+            TestSupport.FreshDatabase();
+            Common.DATABASE_PATH = Path.Combine(path, "Launcher.db");
+            Common.DATABASE_URI = "URI=file:" + Common.DATABASE_PATH;
+            Assert.False(SQLiteHelper.Instance.IsOpen);
         }
 
         [Fact]

@@ -22,6 +22,10 @@ namespace SteamSDK
         /// init.
         /// </summary>
         private static bool _EverInitialized = false;
+        /// <summary>
+        /// Held for the whole run, since the native side keeps only a function pointer to it.
+        /// </summary>
+        private static readonly SteamApi.SteamCallback _SteamCallback = OnSteamMessageReceived;
         private SteamUser _SteamUser = null;
         public SteamUser SteamUser => _SteamUser;
         
@@ -39,7 +43,7 @@ namespace SteamSDK
             base.Init();
             // Registered before SteamApi_Init so messages raised during init can reach
             // OnSteamMessageReceived.
-            SteamApi.RegisterUnityCallback(OnSteamMessageReceived);
+            SteamApi.RegisterUnityCallback(_SteamCallback);
             _SteamUser = new SteamUser();
             int status = SteamApi.SteamApi_Init();
             Log.Info($"Init SteamApi.SteamApi_Init() {status}!");

@@ -212,7 +212,18 @@ namespace Steams
             
             foreach(var childProcesse in childProcesses)
             {
-                var processPath = SteamPlugins.ProcessHelper.GetMainModuleFilePath(Process.GetProcessById((int)childProcesse.th32ProcessID));
+                string processPath = null;
+                try
+                {
+                    using (var process = Process.GetProcessById((int)childProcesse.th32ProcessID))
+                    {
+                        processPath = SteamPlugins.ProcessHelper.GetMainModuleFilePath(process);
+                    }
+                }
+                catch (ArgumentException)
+                {
+                    // The child exited during the walk; its own children are still walked below.
+                }
                 if(processPath != null && processPath.ToLower().Contains(appPathName.ToLower()))
                 {
                     return true;
