@@ -31,7 +31,7 @@ public class AnimationUIManager : MonoBehaviour
 
     private void Start()
     {
-        // With type None the factory returns null, and StartAnimation would then fail.
+        // With type None the factory returns null, and StartAnimation then runs nothing.
         setAnimation = Factory.GetInterface(type);
     }
 
@@ -39,6 +39,9 @@ public class AnimationUIManager : MonoBehaviour
     {
         // The coroutine belongs to this manager, so it stops when the manager is disabled or
         // destroyed.
-        StartCoroutine(setAnimation.StartAnimation(obj, finishAnim, duration));
+        if (setAnimation != null)
+        {
+            StartCoroutine(setAnimation.StartAnimation(obj, finishAnim, duration));
+        }
     }
 }

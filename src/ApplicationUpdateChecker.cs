@@ -37,7 +37,8 @@ public class ApplicationUpdateChecker : MonoBehaviour
         //Version取得
         VersionUtil.TryParseLinkVersion(Application.version, out currentVersion);
 
-        // Without the user data folder the whole check is skipped, so no panel and no announcer.
+        // Without the user data folder the whole check is skipped, so no panel and no announcer;
+        // SetUpdateBool and GetVersion then do nothing.
         if (CheckUserDataDir() == false) { yield break; }
 
         //debug mode
@@ -76,7 +77,7 @@ public class ApplicationUpdateChecker : MonoBehaviour
             // 実行
             Log.Info("try GetTargetVersion online");
             // With no network the coroutine ends with announcer still null, so SetUpdateBool and
-            // GetVersion would then dereference null.
+            // GetVersion do nothing.
             if (networkAvailable == false) { yield break; }
 
             announcer = new AppUpdateAnnouncer(webRequestURL);
@@ -227,7 +228,7 @@ public class ApplicationUpdateChecker : MonoBehaviour
     /// </summary>
     public void SetUpdateBool(bool isupdate)
     {
-        if (isupdate == true)
+        if (isupdate == true && announcer != null)
         {
             // Stamps the target version with the current time, restarting the 12-hour wait.
             SaveVerData(DateTime.Now, announcer.GetTargetVersion());
@@ -236,6 +237,6 @@ public class ApplicationUpdateChecker : MonoBehaviour
 
     public void GetVersion()
     {
-        announcer.GetVersion();
+        announcer?.GetVersion();
     }
 }

@@ -32,8 +32,8 @@ public class CtrlUpdateConfirmView : MonoBehaviour
         disableColor.g = 1.0f;
         disableColor.b = 1.0f;
         disableColor.r = 1.0f;
-        // Zero alpha hides the tint on the disabled button. The CanvasGroup alpha does the dimming
-        // instead.
+        // Zero alpha hides the button's own shape while it is disabled, as on the headset's confirm
+        // button; the CanvasGroup alpha dims its label.
         disableColor.a = 0f;
         updateButtonColor.disabledColor = disableColor;
         updateButton.colors = updateButtonColor;

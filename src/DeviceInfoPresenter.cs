@@ -208,7 +208,7 @@ public class DeviceInfoPresenter : MonoBehaviour
                 else if (getProgressvalue > progressBarMaxValue) // 進捗が100になっても、相手方のシーン遷移が完了していない可能性もあるので、１以上に設定
                 {
                     // 進捗が整数値のため、値を強制的にプログレスバーが100になるように調整している
-                    view.SetProgress((int)(Math.Min(getProgressvalue, 95)));
+                    view.SetProgress((int)(Math.Min(getProgressvalue, progressBarMaxValue)));
                     StartCoroutine(OnWaitConnect(updateType));
                     interval.Dispose();
                 }

@@ -67,9 +67,9 @@ public class LogManager : MonoBehaviour
         // The timestamp goes only into Log lines; LogError messages carry none.
         msg = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + msg;
         BuildAdapter.Log.Info(msg);
-        // Instance creates the manager on first use, so this check only fails if creation fails;
-        // creating a GameObject from a worker thread is not allowed in Unity.
-        if (Instance != null)
+        // Only a manager that already exists takes the line, since creating one (a GameObject) from
+        // a worker thread is not allowed in Unity; until then the line goes to the log above alone.
+        if (_instance != null)
         {
             Enqueue(() => {
                 LogManager.Instance.logD(msg);
@@ -88,7 +88,7 @@ public class LogManager : MonoBehaviour
     public static void LogError(string msg)
     {
         BuildAdapter.Log.Error(msg);
-        if (LogManager.Instance != null)
+        if (_instance != null)
         {
             Enqueue(() => {
                 Instance.logD(msg);

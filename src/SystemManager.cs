@@ -308,7 +308,14 @@ public class SystemManager : MonoBehaviour
     {
         //イベント参照先の初期化
         _openHmd.AddTo(this);
+        _onChangehmdStatus.AddTo(this);
         _hmdupgradeNotification.AddTo(this);
+        _ctrlupgradeNotification.AddTo(this);
+        _resetNotification.AddTo(this);
+        _firmwareUpdateLimitNotification.AddTo(this);
+        _trackingLevel.AddTo(this);
+        _isSteamVRRunning.AddTo(this);
+        _onChangeTempStatus.AddTo(this);
     }
 
     private async UniTask WaitUntilDeficeInfoManager()

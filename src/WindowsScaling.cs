@@ -48,6 +48,8 @@ public class WindowsScaling : MonoBehaviour
     private int m_nCurrentHeight;
     private int m_nMinWidth;
     private int m_nMinHeight;
+    private int m_nMinWidthBase = MIN_WIDTH_BASE;
+    private int m_nMinHeightBase = MIN_HEIGHT_BASE;
     private static WindowsScaling m_instance;
 
     private bool m_bIsInitialized = false;
@@ -211,8 +213,9 @@ public class WindowsScaling : MonoBehaviour
     // 最小サイズ変更用の関数
     public void SetMinimumSize(int nWidth, int nHeight)
     {
-        // This overwrites the sizes that IsExpectResolution compares against, and
-        // IsExpectResolution resets them to the base values on every poll.
+        // The size is kept at 96 DPI, so each poll scales it again for the current DPI.
+        m_nMinWidthBase = nWidth;
+        m_nMinHeightBase = nHeight;
         m_nMinWidth = Mathf.RoundToInt(nWidth * m_fDpiScale);
         m_nMinHeight = Mathf.RoundToInt(nHeight * m_fDpiScale);
         Log.Info($"最小サイズ変更: {m_nMinWidth}x{m_nMinHeight}");
@@ -228,7 +231,7 @@ public class WindowsScaling : MonoBehaviour
         // DPI is recomputed on each poll, so moving to a monitor with a different scale changes
         // the expected size.
         CalculateDpiScale();
-        SetMinimumSize(MIN_WIDTH_BASE, MIN_HEIGHT_BASE);
+        SetMinimumSize(m_nMinWidthBase, m_nMinHeightBase);
         // 最大化でもAlt+Enterでも記録とは異なるサイズでフルスクリーンになるはず
         if (width != m_nMinWidth || height != m_nMinHeight)
         {

@@ -66,9 +66,9 @@ namespace xrostellalink
 		public struct HMDData
 		{
 			public byte prox;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
+			[MarshalAs(UnmanagedType.Struct)]
 			public Vector3 accel;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
+			[MarshalAs(UnmanagedType.Struct)]
 			public Vector3 gyro;
 			public byte ButtonVolUp;
 			public byte ButtonVolDown;
@@ -165,8 +165,9 @@ namespace xrostellalink
 		// デバイスとアプリケーションでやり取りする共有メモリを閉じる
 		public bool Close()
         {
-			// Does nothing and returns false unless the last HMDStatus call returned 1.
-			if (isOpened == false)
+			// Does nothing and returns false unless the last HMDStatus call returned 1 or the shared
+			// memory is open.
+			if (isOpened == false && isMemoryOpened == false)
 			{
 				return false;
 			}
@@ -216,11 +217,17 @@ namespace xrostellalink
 			// The buffer is pinned so the native side can write 28 bytes into it. It is freed once
 			// the struct has been copied out.
 			GCHandle gch = GCHandle.Alloc(new byte[28], GCHandleType.Pinned);
-			IntPtr pt = gch.AddrOfPinnedObject();
-			shSHMGetImuData28byte(pt);
-			HMDData st = (HMDData)Marshal.PtrToStructure(pt, typeof(HMDData));
-			gch.Free();
-			return st;
+			try
+			{
+				IntPtr pt = gch.AddrOfPinnedObject();
+				shSHMGetImuData28byte(pt);
+				HMDData st = (HMDData)Marshal.PtrToStructure(pt, typeof(HMDData));
+				return st;
+			}
+			finally
+			{
+				gch.Free();
+			}
 		}
 
 		// デバイスチェックが通ったら、true
