@@ -456,7 +456,7 @@ public class AppListManager : MonoBehaviour
             }
 
             // Shows the number of matches in place of the list title during a search.
-            m_TitleText.text = string.Format("{0}件の検索結果", _SearchResultBeans.Count);
+            m_TitleText.text = string.Format(Common.SEARCH_APP_LIST_TITLE_FORMAT, _SearchResultBeans.Count);
             LayoutRebuilder.ForceRebuildLayoutImmediate(m_TitleText.GetComponent<RectTransform>());
 
 

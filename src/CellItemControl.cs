@@ -22,28 +22,28 @@ public class CellItemControl : MonoBehaviour
             return;
         }
 
-        float gridWidth = 330;
-        // Number of 330-wide cells that fit; spacing is added once because n cells need only n-1
-        // gaps. Width 1000, padding 0, spacing 10 gives 1010/340 = 2.
+        float gridWidth = Common.CELL_SIZE_MAX_WIDTH;
+        // Number of CELL_SIZE_MAX_WIDTH-wide cells that fit; spacing is added once because n cells
+        // need only n-1 gaps. Width 1000, padding 0, spacing 10 gives 1010/340 = 2.
         int count = (int)((_RectTransform.rect.width - _GridLayoutGroup.padding.left - _GridLayoutGroup.padding.right + _GridLayoutGroup.spacing.x) / (gridWidth + _GridLayoutGroup.spacing.x));
-        float widthWithoutSpacing = 330f;
+        float widthWithoutSpacing = Common.CELL_SIZE_MAX_WIDTH;
         // When more children exist than fit, cells shrink so one extra column fits, but never
-        // below 220.
+        // below CELL_SIZE_MIN_WIDTH.
         if (count + 1 < transform.childCount)
         {
             widthWithoutSpacing = (_RectTransform.rect.width - _GridLayoutGroup.padding.left - _GridLayoutGroup.padding.right - (count * _GridLayoutGroup.spacing.x)) / (count + 1);
         }
-        widthWithoutSpacing = Mathf.Clamp(widthWithoutSpacing, 220, gridWidth);
+        widthWithoutSpacing = Mathf.Clamp(widthWithoutSpacing, Common.CELL_SIZE_MIN_WIDTH, gridWidth);
 
         _GridLayoutGroup.cellSize = new Vector2(widthWithoutSpacing, widthWithoutSpacing * _GridLayoutGroup.cellSize.y / _GridLayoutGroup.cellSize.x);
     }
 
     void Update()
     {
-        // Keeps the window at least 1000 by 800, matching the SCREEN_MIN constants.
-        if (Screen.width < 1000 || Screen.height < 800)
+        // Keeps the window at least SCREEN_MIN_WIDTH by SCREEN_MIN_HEIGHT.
+        if (Screen.width < Common.SCREEN_MIN_WIDTH || Screen.height < Common.SCREEN_MIN_HEIGHT)
         {
-            Screen.SetResolution(Mathf.Max(Screen.width,1000), Mathf.Max(Screen.height,800), false);
+            Screen.SetResolution(Mathf.Max(Screen.width,Common.SCREEN_MIN_WIDTH), Mathf.Max(Screen.height,Common.SCREEN_MIN_HEIGHT), false);
         }
     }
 }

@@ -10,7 +10,7 @@ public class Common
     /// launcher path.
     /// </summary>
     public static string DATABASE_PATH 
-        = XrostellaLink.Path.LauncherPath() + "/Launcher.db";
+        = XrostellaLink.Path.LauncherPath() + "/" + DATABASE_NAME;
     public static string DATABASE_URI 
         = "URI=file:" + DATABASE_PATH;
     public static string IMAGE_CACHE_PATH = XrostellaLink.Path.LauncherPath() + "/ImageCache/";
@@ -67,8 +67,7 @@ public class Common
     public const int CHECK_PROCESS_RUNNING_AFTER = 5;
 
     /// <summary>
-    /// These match the 220 and 330 literals in CellItemControl; changing one does not change the
-    /// other.
+    /// The narrowest and widest grid cell in CellItemControl.
     /// </summary>
     public const float CELL_SIZE_MIN_WIDTH = 220;
     public const float CELL_SIZE_MAX_WIDTH = 330;

@@ -33,9 +33,8 @@ public class DBVersionDao
 
     public void UpdateDBVersion()
     {
-        // Schema version 4 is the value SteamAppDao compares against; raising one without the
-        // other either re-runs migration or skips it.
-        DBVersionBean updateVersion = new DBVersionBean("Launcher.db", 4);
+        // SteamAppDao compares the stored version against the same DATABASE_VERSION.
+        DBVersionBean updateVersion = new DBVersionBean(Common.DATABASE_NAME, Common.DATABASE_VERSION);
         BuildAdapter.Log.Info("UpdateDBVersion " + updateVersion?.ToString());
         InsertValues(updateVersion.ToSqliteParameters());
     }

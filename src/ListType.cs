@@ -21,8 +21,8 @@ public struct ListType
     /// The first sort type in each array is the dropdown's default; dropdown indexes map onto these
     /// arrays in order.
     /// </summary>
-    public readonly static ListType STORE = new ListType(LIST_TYPE_ENUM.STORE, new SortType[] { global::SortType.PopularityDescending, global::SortType.PriceAscending, global::SortType.PlayTimeDescending }, "最適に動作するSteamアプリ");
-    public readonly static ListType MY = new ListType(LIST_TYPE_ENUM.MY, new SortType[] { global::SortType.PopularityDescending, global::SortType.PriceAscending, global::SortType.PlayTimeDescending }, "インストールアプリ");
+    public readonly static ListType STORE = new ListType(LIST_TYPE_ENUM.STORE, new SortType[] { global::SortType.PopularityDescending, global::SortType.PriceAscending, global::SortType.PlayTimeDescending }, Common.STORE_APP_LIST_TITLE);
+    public readonly static ListType MY = new ListType(LIST_TYPE_ENUM.MY, new SortType[] { global::SortType.PopularityDescending, global::SortType.PriceAscending, global::SortType.PlayTimeDescending }, Common.MY_APP_LIST_TITLE);
     /// <summary>
     /// Lists with a null title show no title text when no search is active.
     /// </summary>

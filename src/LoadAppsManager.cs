@@ -233,7 +233,7 @@ public class LoadAppsManager : MonoBehaviour
     
     private async Task<SteamAppBean> RequestAppFromWeb(BaseAppBean app)
     {
-        string url = $"https://store.steampowered.com/api/appdetails?appids={app.appId}&l={"japanese"}&cc={"JP"}";
+        string url = string.Format(Common.APP_DETAIL_URL, app.appId, Common.DEFAULT_LANGUAGE, Common.DEFAULT_COUNTRY_CODE);
         using (UnityWebRequest request = UnityWebRequest.Get(url))
         {
             request.timeout = 10000;
@@ -293,7 +293,7 @@ public class LoadAppsManager : MonoBehaviour
                     ["num_per_page"] = 1
                 };
                 var jsonText = query.ToString(Formatting.None);
-                url = $"https://api.steampowered.com/IUserReviewsService/GetAppReviews/v1/?input_json={System.Uri.EscapeDataString(jsonText)}";
+                url = string.Format(Common.APP_REVIEW_URL, System.Uri.EscapeDataString(jsonText));
                 using (UnityWebRequest requestRewiew = UnityWebRequest.Get(url))
                 {
                     requestRewiew.timeout = 10000;

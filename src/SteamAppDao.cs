@@ -3,7 +3,7 @@ using System;
 
 /// <summary>
 /// Constructing this migrates the apps table: it creates it when no version row exists, and adds
-/// missing columns when the version is below 4.
+/// missing columns when the version is below DATABASE_VERSION.
 /// </summary>
 public class SteamAppDao
 {
@@ -31,13 +31,13 @@ public class SteamAppDao
 
         // Goes through DBVersionDao.Instance, which creates the version table before it is
         // queried.
-        DBVersionBean version = DBVersionDao.Instance.GetVersion("Launcher.db");
+        DBVersionBean version = DBVersionDao.Instance.GetVersion(Common.DATABASE_NAME);
         if (version == null)
         {
             _SqliteHelper.CreateTable(TABLE_NAME, SteamAppBean.GetColNames(), SteamAppBean.GetColTypes());
             DBVersionDao.Instance.UpdateDBVersion();
         }
-        else if (version.version < 4)
+        else if (version.version < Common.DATABASE_VERSION)
         {
             string[] cols = _SqliteHelper.GetTableColumns(TABLE_NAME);
             string[] colsInDb = SteamAppBean.GetColNames();
@@ -67,7 +67,7 @@ public class SteamAppDao
         if (version == null || version.updateTime == 0) { return true; }
 
         // 如果数据库内容超过24小时则需要联网刷新数据。
-        return System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - version.updateTime > 86400000L;
+        return System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - version.updateTime > Common.REFRESH_TIME_LIMIT;
     }
 
     public void InsertSteamApp(SteamAppBean steamApp)

@@ -92,7 +92,7 @@ namespace Steams
         /// Seconds between login polls; OnUpLoadUserView sets 5 when logged in and 1 when logged
         /// out.
         /// </summary>
-        float checkInterval = 1f;
+        float checkInterval = Common.CHECK_INTERVAL_1S;
         float timeSinceLastCheck = 0f;
 		void Start()
 		{
@@ -138,7 +138,7 @@ namespace Steams
 
 			// Not awaited: the launch returns at once while the check runs five seconds later in
 			// the background.
-			CheckProcessRunning(5, app);
+			CheckProcessRunning(Common.CHECK_PROCESS_RUNNING_AFTER, app);
 		}
 		
 		private async Task CheckProcessRunning(int sec, SteamAppBean app)
@@ -172,7 +172,7 @@ namespace Steams
 			if (loggedin)
 			{
 				// slow the check rate
-				checkInterval = 5f;
+				checkInterval = Common.CHECK_INTERVAL_5S;
 				
 				var personalText = m_UserPanel.Find("UserInfor/Name").GetComponent<TMP_Text>();
 				if (personalText != null)
@@ -198,7 +198,7 @@ namespace Steams
 			else
 			{
                 // normal case
-                checkInterval = 1f;
+                checkInterval = Common.CHECK_INTERVAL_1S;
 				//my apps
 				m_MyAppsPanel.SetActive(false);
 				
