@@ -207,7 +207,7 @@ public class AppListManager : MonoBehaviour
         }
         // Any index change re-sorts; the chosen index is read back from the dropdown rather than
         // taken from the event.
-        m_SortTypeDropdown.onValueChanged.AddListener(a => OnSortTypeChanged()); ;
+        m_SortTypeDropdown.onValueChanged.AddListener(a => OnSortTypeChanged());
 
         m_SortTypeDropdown.ClearOptions();
         m_SortTypeDropdown.AddOptions(_ListType.Options);
@@ -387,7 +387,7 @@ public class AppListManager : MonoBehaviour
 
         if (m_Tips != null)
         {
-            m_Tips?.SetActive(false);
+            m_Tips.SetActive(false);
         }
 
         //Add apps
@@ -411,8 +411,7 @@ public class AppListManager : MonoBehaviour
                 {
                     _gridItemPrefab = Resources.Load("Prefabs/GridItem") as GameObject;
                 }
-                GameObject itemPrefab = _gridItemPrefab;
-                if (itemPrefab == null)
+                if (_gridItemPrefab == null)
                 {
                     Debug.LogError("Can not find GridItem prefab");
                     // Stops the whole refresh when the prefab is missing, so apps after this one
@@ -420,7 +419,7 @@ public class AppListManager : MonoBehaviour
                     return;
                 }
 
-                GameObject item = GameObject.Instantiate(itemPrefab);
+                GameObject item = GameObject.Instantiate(_gridItemPrefab);
 
                 // worldPositionStays false keeps the prefab's local layout under the grid rather
                 // than its world position.

@@ -174,7 +174,6 @@ public class CtrlUpdateConfirmView : MonoBehaviour
             {
                 StopCoroutine(timerEffectLeft);
             }
-            timerEffectLeft = null;
             // Restarting the effect resets the scale pulse when the button is pressed again.
             timerEffectLeft = TimerEffect(controllerTimerLeftEffectObj);
             StartCoroutine(timerEffectLeft);
@@ -185,7 +184,6 @@ public class CtrlUpdateConfirmView : MonoBehaviour
             {
                 StopCoroutine(timerEffectRight);
             }
-            timerEffectRight = null;
             timerEffectRight = TimerEffect(controllerTimerRightEffectObj);
             StartCoroutine(timerEffectRight);
         }

@@ -35,7 +35,7 @@ public class DBVersionDao
     {
         // SteamAppDao compares the stored version against the same DATABASE_VERSION.
         DBVersionBean updateVersion = new DBVersionBean(Common.DATABASE_NAME, Common.DATABASE_VERSION);
-        BuildAdapter.Log.Info("UpdateDBVersion " + updateVersion?.ToString());
+        BuildAdapter.Log.Info("UpdateDBVersion " + updateVersion.ToString());
         InsertValues(updateVersion.ToSqliteParameters());
     }
 
@@ -44,7 +44,7 @@ public class DBVersionDao
         // Version 0 marks a per-table refresh record; IsNeedUpdate reads its updateTime rather
         // than a version.
         DBVersionBean refreshVersion = new DBVersionBean(tableName, 0);
-        BuildAdapter.Log.Info("RefreshUpdateTime " + refreshVersion?.ToString());
+        BuildAdapter.Log.Info("RefreshUpdateTime " + refreshVersion.ToString());
         InsertValues(refreshVersion.ToSqliteParameters());
     }
 

@@ -185,7 +185,7 @@ public class DeviceInfoPresenter : MonoBehaviour
                 getReconnectCableRequest = SHARPManager.Instance.GetReconnectCableRequest();
                 Log.Info($"GetProgressValue-{getProgressvalue}");
                 // Display is capped at 95, e.g. a reported 80 shows 80 and 150 shows 95.
-                view.SetProgress((int)(Math.Min(getProgressvalue, 95)));
+                view.SetProgress(Math.Min(getProgressvalue, 95));
 
                 // アップデート中で更新がまだゼロの場合、タイムアウトをチェック
                 if (getProgressvalue == 0 && Time.time - startTime > timeoutThreashold_sec)
@@ -208,7 +208,7 @@ public class DeviceInfoPresenter : MonoBehaviour
                 else if (getProgressvalue > progressBarMaxValue) // 進捗が100になっても、相手方のシーン遷移が完了していない可能性もあるので、１以上に設定
                 {
                     // 進捗が整数値のため、値を強制的にプログレスバーが100になるように調整している
-                    view.SetProgress((int)(Math.Min(getProgressvalue, progressBarMaxValue)));
+                    view.SetProgress(Math.Min(getProgressvalue, progressBarMaxValue));
                     StartCoroutine(OnWaitConnect(updateType));
                     interval.Dispose();
                 }

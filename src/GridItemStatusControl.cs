@@ -54,7 +54,7 @@ public class GridItemStatusControl : MonoBehaviour
         eventTrigger = this.GetComponent<EventTrigger>();
         // Reuses an existing EventTrigger, or adds one so the entries below have somewhere to
         // register.
-        if (eventTrigger == null) { eventTrigger = this.gameObject.AddComponent<EventTrigger>(); } ;
+        if (eventTrigger == null) { eventTrigger = this.gameObject.AddComponent<EventTrigger>(); }
         // Start runs once, so these entries are added once per component.
         AddPointerEnterEvent();
         AddPointerDownEvent();

@@ -31,7 +31,7 @@ public class HomeManager : MonoBehaviour
     private readonly Subject<bool> _onControllerExplanetionRequest = new();
     private readonly Subject<CtrlState> _onControllerConnectRequest = new();
 
-    private UnityEngine.Object lockObj = new UnityEngine.Object();
+    private object lockObj = new object();
     private readonly SemaphoreSlim _ctrlGate = new SemaphoreSlim(1, 1);
 
     public IObservable<int> OnMainObjShowRequest => _onMainObjShowRequest;

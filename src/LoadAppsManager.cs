@@ -210,10 +210,7 @@ public class LoadAppsManager : MonoBehaviour
         else
         {
             // 各アプリのリクエストを非同期で並列実行
-            var webTask = RequestAppFromWeb(app);
-            await Task.WhenAll(webTask);
-            
-            steamApp = webTask.Result;
+            steamApp = await RequestAppFromWeb(app);
         }
 
         // Apps that failed on the web still appear as a fallback built from the list entry, but

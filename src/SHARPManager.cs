@@ -44,8 +44,7 @@ public class SHARPManager : MonoBehaviour
     // サウンド取得
     public float Sound_GetVolume()
     {
-        float volume = sharp_HMDS_System.AudioGetVolume();
-        return volume;
+        return sharp_HMDS_System.AudioGetVolume();
     }
     // サウンド設定
     public void Sound_SetVolume(float value)
@@ -56,8 +55,7 @@ public class SHARPManager : MonoBehaviour
     // 輝度ステップ取得
     public float Light_GetValue()
     {
-        float value = sharp_HMDS_System.LuminanceGetVolume();
-        return value;
+        return sharp_HMDS_System.LuminanceGetVolume();
     }
     // 輝度ステップ設定
     public void Light_SetValue(int value)
@@ -106,8 +104,7 @@ public class SHARPManager : MonoBehaviour
     // ユーザー身長取得
     public int Height_GetValue()
     {
-        int value = sharp_HMDS_System.UserHeightGetVolume();
-        return value;
+        return sharp_HMDS_System.UserHeightGetVolume();
     }
     // ユーザー身長設定
     public void Height_SetValue(int value)
@@ -123,8 +120,7 @@ public class SHARPManager : MonoBehaviour
     // 音声プレビュー機能取得
     public bool Audio_GetEnablePreview()
     {
-        bool enable = sharp_HMDS_System.Audio_GetEnablePreview();
-        return enable;
+        return sharp_HMDS_System.Audio_GetEnablePreview();
     }
 
     //温度上昇リミッターかのステータス取得

@@ -72,7 +72,7 @@ public class SQLiteHelper
             Log.Error(ex.ToString());
          }
         if (corrupt) {
-             DeleteDB(Common. DATABASE_PATH);
+             DeleteDB(Common.DATABASE_PATH);
              ret = OpenConnection(connectionString); 
          }
              return ret;
@@ -90,7 +90,7 @@ public class SQLiteHelper
  
      public SqliteDataReader ExecuteQuery(string queryString)
      {
-         _DbCommand = (SqliteCommand)_DbConnection.CreateCommand();
+         _DbCommand = _DbConnection.CreateCommand();
 
          // Adds an unnamed parameter that the query never references.
          _DbCommand.Parameters.Add(new SqliteParameter());
@@ -102,7 +102,7 @@ public class SQLiteHelper
 
      public void ExecuteNonQuery(string queryString)
      {
-         _DbCommand = (SqliteCommand)_DbConnection.CreateCommand();
+         _DbCommand = _DbConnection.CreateCommand();
 
          _DbCommand.Parameters.Add(new SqliteParameter());
          _DbCommand.CommandText = queryString;
@@ -111,7 +111,7 @@ public class SQLiteHelper
  
      public SqliteDataReader ExecuteQuery(string queryString, SqliteParameter[] parameters)
      {
-         _DbCommand = (SqliteCommand)_DbConnection.CreateCommand();
+         _DbCommand = _DbConnection.CreateCommand();
          _DbCommand.Parameters.AddRange(parameters);
          _DbCommand.CommandText = queryString;
          _DataReader = _DbCommand.ExecuteReader();
@@ -120,7 +120,7 @@ public class SQLiteHelper
 
      public void ExecuteNonQuery(string queryString, SqliteParameter[] parameters)
      {
-         _DbCommand = (SqliteCommand)_DbConnection.CreateCommand();
+         _DbCommand = _DbConnection.CreateCommand();
          _DbCommand.Parameters.AddRange(parameters);
          _DbCommand.CommandText = queryString;
          _DbCommand.ExecuteNonQuery();
@@ -128,7 +128,7 @@ public class SQLiteHelper
  
      public object ExecuteScalar(string queryString)
      {
-         _DbCommand = (SqliteCommand)_DbConnection.CreateCommand();
+         _DbCommand = _DbConnection.CreateCommand();
          _DbCommand.CommandText = queryString;
 
          return _DbCommand.ExecuteScalar();

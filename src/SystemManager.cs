@@ -264,7 +264,7 @@ public class SystemManager : MonoBehaviour
             else if (isRun && processSteamVR == null)
             {
                 processSteamVR = GetFirstProcessByName(targetProcessNameSteamVR);
-                IsSteamVRBoot = processSteamVR != null ? true : false;
+                IsSteamVRBoot = processSteamVR != null;
             }
             else
             {

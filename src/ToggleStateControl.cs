@@ -39,7 +39,7 @@ public class ToggleStateControl : MonoBehaviour
         // Uses the first TMP_Text found among the children, including this object itself.
         s_Text = GetComponentInChildren<TMP_Text>();
         if (s_Toggle != null && s_Text != null) {
-            s_Text.color = ((s_Toggle.isOn) ? (ToggleOnTextColor) : (ToggleOffTextColor));
+            s_Text.color = s_Toggle.isOn ? ToggleOnTextColor : ToggleOffTextColor;
         }
     }
 
@@ -53,7 +53,7 @@ public class ToggleStateControl : MonoBehaviour
     public void OnToggleChanged(bool isOn) {
         BuildAdapter.Log.Info($"{gameObject.name} OnToggleChanged{isOn.ToString()}");
         if (s_Toggle != null && s_Text != null) {
-            s_Text.color = ((s_Toggle.isOn) ? (ToggleOnTextColor) : (ToggleOffTextColor));
+            s_Text.color = s_Toggle.isOn ? ToggleOnTextColor : ToggleOffTextColor;
         }
         if (s_Toggle != null && s_Image != null) {
             s_Image.enabled = !s_Toggle.isOn;

@@ -143,18 +143,18 @@ public class WindowsScaling : MonoBehaviour
             if (dpi > 0)
             {
                 // GetDpiForWindow returns 0 on failure, and then Screen.dpi is used instead.
-                m_fDpiScale = (float)dpi / STANDARD_DPI;
+                m_fDpiScale = dpi / STANDARD_DPI;
             }
             else
             {
                 // GetDpiForWindowが失敗した場合のデフォルト処理
-                m_fDpiScale = (float)Screen.dpi / STANDARD_DPI;
+                m_fDpiScale = Screen.dpi / STANDARD_DPI;
             }
         }
         catch
         {
             // 例外処理
-            m_fDpiScale = Mathf.Max(1.0f, (float)Screen.dpi / STANDARD_DPI);
+            m_fDpiScale = Mathf.Max(1.0f, Screen.dpi / STANDARD_DPI);
         }
 
         // The result always stays in 1.0 to 4.0, so the window never drops below 1000x800 and never

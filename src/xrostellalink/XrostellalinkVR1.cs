@@ -221,8 +221,7 @@ namespace xrostellalink
 			{
 				IntPtr pt = gch.AddrOfPinnedObject();
 				shSHMGetImuData28byte(pt);
-				HMDData st = (HMDData)Marshal.PtrToStructure(pt, typeof(HMDData));
-				return st;
+				return (HMDData)Marshal.PtrToStructure(pt, typeof(HMDData));
 			}
 			finally
 			{
@@ -409,7 +408,7 @@ namespace xrostellalink
 		public bool UpgradeStart(UpdateType type)
 		{
 			// Any nonzero native result counts as started.
-			return shSetUpgradeMode((int)type) != 0 ? true : false;
+			return shSetUpgradeMode((int)type) != 0;
 		}
 
 		public int UpgradeGetProgress()
