@@ -71,24 +71,24 @@ public class GridItemStatusControl : MonoBehaviour
     }
     private void AddPointerDownEvent()
     {
-        var enterEvent = new EventTrigger.Entry();
-        enterEvent.eventID = EventTriggerType.PointerDown;
-        enterEvent.callback.AddListener((data) => OnPointerDown((PointerEventData)data));
-        eventTrigger.triggers.Add(enterEvent);
+        var downEvent = new EventTrigger.Entry();
+        downEvent.eventID = EventTriggerType.PointerDown;
+        downEvent.callback.AddListener((data) => OnPointerDown((PointerEventData)data));
+        eventTrigger.triggers.Add(downEvent);
     }
     private void AddPointerUpEvent()
     {
-        var enterEvent = new EventTrigger.Entry();
-        enterEvent.eventID = EventTriggerType.PointerUp;
-        enterEvent.callback.AddListener((data) => OnPointerUp((PointerEventData)data));
-        eventTrigger.triggers.Add(enterEvent);
+        var upEvent = new EventTrigger.Entry();
+        upEvent.eventID = EventTriggerType.PointerUp;
+        upEvent.callback.AddListener((data) => OnPointerUp((PointerEventData)data));
+        eventTrigger.triggers.Add(upEvent);
     }
     private void AddPointerExitEvent()
     {
-        var enterEvent = new EventTrigger.Entry();
-        enterEvent.eventID = EventTriggerType.PointerExit;
-        enterEvent.callback.AddListener((data) => OnPointerExit((PointerEventData)data));
-        eventTrigger.triggers.Add(enterEvent);
+        var exitEvent = new EventTrigger.Entry();
+        exitEvent.eventID = EventTriggerType.PointerExit;
+        exitEvent.callback.AddListener((data) => OnPointerExit((PointerEventData)data));
+        eventTrigger.triggers.Add(exitEvent);
     }
 
     private void OnPointerEnter(PointerEventData data)

@@ -27,7 +27,8 @@ public struct ListType
     /// Lists with a null title show no title text when no search is active.
     /// </summary>
     public readonly static ListType INSTALLED = new ListType(LIST_TYPE_ENUM.INSTALLED, new SortType[] { global::SortType.InstallDateAscending, global::SortType.InstallDateDescending }, null);
-    public readonly static ListType BOUGHT = new ListType(LIST_TYPE_ENUM.BOUGHT, new SortType[] { global::SortType.PriceAscending, global::SortType.PriceDescending, global::SortType.BoughtDateAscending, global::SortType.BoughtDateDescending }, null);    public readonly static ListType LAST_PLAYED = new ListType(LIST_TYPE_ENUM.LAST_PLAYED, new SortType[] { global::SortType.PlayTimeAscending, global::SortType.PlayTimeDescending }, null);
+    public readonly static ListType BOUGHT = new ListType(LIST_TYPE_ENUM.BOUGHT, new SortType[] { global::SortType.PriceAscending, global::SortType.PriceDescending, global::SortType.BoughtDateAscending, global::SortType.BoughtDateDescending }, null);
+    public readonly static ListType LAST_PLAYED = new ListType(LIST_TYPE_ENUM.LAST_PLAYED, new SortType[] { global::SortType.PlayTimeAscending, global::SortType.PlayTimeDescending }, null);
 
     public LIST_TYPE_ENUM Type { get; private set; }
 

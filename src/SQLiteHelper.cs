@@ -81,10 +81,10 @@ public class SQLiteHelper
     /// <summary>
     /// The connection must be closed before deleting, otherwise the file is still held open.
     /// </summary>
-    private void DeleteDB(string connectionString) {
+    private void DeleteDB(string path) {
         CloseConnection();
-        if (File.Exists(connectionString)) {
-            File.Delete(connectionString); 
+        if (File.Exists(path)) {
+            File.Delete(path); 
         }
     }
  

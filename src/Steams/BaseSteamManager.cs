@@ -210,12 +210,12 @@ namespace Steams
         {
             var childProcesses = SteamPlugins.ProcessHelper.GetChildProcesses((uint)appPid);
             
-            foreach(var childProcesse in childProcesses)
+            foreach(var childProcess in childProcesses)
             {
                 string processPath = null;
                 try
                 {
-                    using (var process = Process.GetProcessById((int)childProcesse.th32ProcessID))
+                    using (var process = Process.GetProcessById((int)childProcess.th32ProcessID))
                     {
                         processPath = SteamPlugins.ProcessHelper.GetMainModuleFilePath(process);
                     }
@@ -229,7 +229,7 @@ namespace Steams
                     return true;
                 }
 
-                if(IsInSteamSubProcess((int)childProcesse.th32ProcessID, appPathName))
+                if(IsInSteamSubProcess((int)childProcess.th32ProcessID, appPathName))
                 {
                     return true;
                 }
